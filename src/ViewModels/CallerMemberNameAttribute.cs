@@ -1,0 +1,14 @@
+using MessengerResource.Resources.OfficeResources;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Messenger.ViewModels
+{
+    class CallerMemberNameAttribute : Attribute
+    {
+        public CallerMemberNameAttribute()
+        { 
+        }
+    }
+}

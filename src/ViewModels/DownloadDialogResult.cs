@@ -1,0 +1,9 @@
+namespace Messenger.ViewModels
+{
+    class DownloadDialogResult
+    {
+        public DownloadDialogResult()
+        { 
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using Messenger.Commons;
+using Messenger.ViewModels;
+
+
+namespace Messenger.Views
+{
+    /// <summary>
+    /// PaperOrgInviteWindow.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class PaperOrgInviteWindow : PaperBaseWindow
+    {
+        public WindowSettings WindowSettings { get; private set; }
+
+
+        public PaperOrgInviteWindow(SendingPaperViewModel sendingPaperViewModel)
+        {
+            InitializeComponent();
+            this.TreeView.SendingPaperViewModel = sendingPaperViewModel;
+            this.DataContext = this;
+
+            WindowSettings = new WindowSettings("PaperOrgInviteWindow", sendingPaperViewModel.WindowSettings,
+                WindowSettingsDockLocation.Right, 350, 488);
+        }
+    }
+}
