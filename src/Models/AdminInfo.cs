@@ -1,6 +1,4 @@
 using Messenger.Commons.Utils;
-using Messenger.Configs;
-using Messenger.Networks.Packets.ChatSocket;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;

@@ -4,7 +4,6 @@ using Messenger.Commons;
 using Messenger.Networks;
 using RestSharp;
 using Newtonsoft.Json.Linq;
-using Messenger.Windows;
 
 namespace Messenger.Models
 {

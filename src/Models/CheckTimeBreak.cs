@@ -3,7 +3,6 @@ using System.ComponentModel;
 using RestSharp;
 using Messenger.Networks;
 using Messenger.ViewModels;
-using Messenger.Controllers;
 using Messenger.Commons;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,4 @@
 using Messenger.Commons.Utils;
-using Messenger.Networks.Packets.ChatSocket;
 using Messenger.Views;
 using System;
 using System.Windows;

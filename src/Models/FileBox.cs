@@ -1,8 +1,6 @@
 using Messenger.Commons;
 using Messenger.Commons.Utils;
-using Messenger.Configs;
 using Messenger.Networks;
-using Messenger.Networks.Packets.ChatSocket;
 using Messenger.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 
 using Messenger.Commons;
 using Messenger.Networks;
-using Messenger.Networks.Packets;
 
 namespace Messenger.Models
 {

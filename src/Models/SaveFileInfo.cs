@@ -1,7 +1,6 @@
 namespace Messenger.Models
 {
     using Messenger.Commons;
-    using Messenger.Controllers;
     using Messenger.ViewModels;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

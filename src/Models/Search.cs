@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using RestSharp;
 
 using Messenger.Networks;
-using Messenger.Networks.Packets;
 using Messenger.Commons;
 
 namespace Messenger.Models

@@ -1,6 +1,5 @@
 using Messenger.Commons;
 
-using Messenger.Networks.Packets;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

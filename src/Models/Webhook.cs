@@ -1,9 +1,8 @@
 using HtmlAgilityPack;
+using Messenger.Commons;
 using Messenger.Commons.Extensions;
 using Messenger.Commons.Utils;
-using Messenger.Configs;
 using Messenger.Networks;
-using Messenger.Networks.Packets.ChatSocket;
 using Messenger.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,5 @@
 using Messenger.Commons.Extensions;
 using Messenger.Commons.Utils;
-using Messenger.Configs;
-using Messenger.Networks.Packets.ChatSocket;
 using Messenger.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,9 +1,7 @@
 using HtmlAgilityPack;
 using Messenger.Commons;
 using Messenger.Commons.Utils;
-using Messenger.Configs;
 using Messenger.Networks;
-using Messenger.Networks.Packets.ChatSocket;
 using Messenger.Views;
 using Microsoft.Win32;
 using Newtonsoft.Json;

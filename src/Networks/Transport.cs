@@ -6,7 +6,7 @@ using Messenger.Commons.Utils;
 using Messenger.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Messenger.Networks.WebSocket4Net;
+using WebSocket4Net;
 using System.Threading;
 
 namespace Messenger.Networks

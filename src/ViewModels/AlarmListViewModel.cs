@@ -6,7 +6,6 @@ using Messenger.Models;
 using Messenger.Commons;
 using Messenger.Commons.Utils;
 using Messenger.Views;
-using MessengerResource.Resources.OfficeResources;
 using System.Windows;
 using System.Windows.Threading;
 

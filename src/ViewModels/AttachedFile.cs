@@ -3,7 +3,6 @@ using Messenger.Commands;
 using Messenger.Commons;
 using Messenger.Models;
 using Messenger.Resources.Control;
-using Messenger.Services;
 using Messenger.Views;
 using Newtonsoft.Json;
 using System.Windows;

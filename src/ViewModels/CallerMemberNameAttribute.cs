@@ -1,4 +1,3 @@
-using MessengerResource.Resources.OfficeResources;
 using System;
 using System.Windows;
 using System.Windows.Controls;

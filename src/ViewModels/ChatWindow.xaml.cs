@@ -17,7 +17,6 @@ using Messenger.Commons.Extensions;
 using Messenger.Commons.Utils;
 using Messenger.Models;
 using Messenger.Views;
-using Messenger.WindowInterop;
 using System.Collections.Generic;
 
 namespace Messenger.ViewModels

@@ -1,7 +1,6 @@
 using Messenger.Commons.Utils;
 using Messenger.Models;
 using Messenger.Networks;
-using Messenger.Networks.Models;
 using Messenger.Properties;
 using Messenger.Views;
 using Newtonsoft.Json.Linq;

@@ -1,9 +1,7 @@
 using Messenger.Commons;
-using Messenger.Commons.Properties;
 using Messenger.Commons.Utils;
 using Messenger.Models;
 using Messenger.Networks;
-using Messenger.Networks.Models;
 using Messenger.Views;
 using Newtonsoft.Json.Linq;
 using System;

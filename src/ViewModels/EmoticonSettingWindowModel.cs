@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using Messenger.Commons.Utils;
-using Messenger.Messages;
 using Messenger.Networks;
 
 namespace Messenger.ViewModels

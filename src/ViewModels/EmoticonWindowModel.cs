@@ -1,5 +1,4 @@
 using Messenger.Commons.Utils;
-using Messenger.Messages;
 using Messenger.Models;
 using Messenger.Networks;
 using Messenger.Views;

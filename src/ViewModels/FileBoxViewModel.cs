@@ -1,6 +1,5 @@
 using Messenger.Commands;
 using Messenger.Commons.Utils;
-using Messenger.Messages;
 using Messenger.Models;
 using Messenger.Views;
 using System;

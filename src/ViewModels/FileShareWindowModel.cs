@@ -213,7 +213,7 @@ namespace Messenger.ViewModels
             {
                 case Protocol.ROOMSEARCH: // 대화방검색 응답
                     {
-                        if (response.Status == Result.SUCCESS)
+                        if (response.Status == NetStatus.SUCCESS)
                         {
                             SearchMakeRoomList((Newtonsoft.Json.Linq.JToken)response.Argument, _searchMsg);
                         }

@@ -5,7 +5,6 @@ using Messenger.Models;
 using Messenger.Commons;
 using Messenger.Commons.Utils;
 using Messenger.Views;
-using MessengerResource.Resources.OfficeResources;
 using System.Windows;
 
 namespace Messenger.ViewModels

@@ -4,10 +4,8 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using RestSharp.Extensions.MonoHttp;
 using Messenger.Commons;
 using Messenger.Models;
-using Messenger.Resources.Language;
 using Messenger.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -430,7 +428,7 @@ namespace Messenger.ViewModels
                     HttpWebResponse response = FormUpload.MultipartFormDataPost(BaseUrl + resourcePath, contentType, _params);
                     string fileType = response.ContentEncoding;
                     string downloadHeader = response.Headers.Get("Content-Disposition");
-                    downloadHeader = HttpUtility.UrlDecode(downloadHeader);
+                    downloadHeader = WebUtility.UrlDecode(downloadHeader);
 
                     // The header is URL-decoded first, then the text after the first '=' is kept
                     // with quotes removed. For example, attachment; filename="a%20b.txt" becomes a

@@ -4,13 +4,9 @@ namespace Messenger.ViewModels
     using System.Timers;
 
     using Commands;
-    using Common;
-    using Common.Utils;
     using Commons;
-    using Interface;
     using Models;
     using Resources.Control;
-    using Services;
     using System;
     using System.ComponentModel;
     using System.Collections.Generic;

@@ -1,9 +1,7 @@
-using MessengerResource.Resources.Langs.en_US;
 using Newtonsoft.Json;
 using Messenger.Commons.Utils;
 using Messenger.Models;
 using Messenger.Commons;
-using MessengerResource.Resources.MessageBoxCustom;
 using Messenger.Views;
 using System.Windows;
 

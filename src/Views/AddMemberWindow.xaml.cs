@@ -13,7 +13,6 @@ using Messenger.Models;
 using Messenger.Commons.Utils;
 using System.Collections.ObjectModel;
 using System.Windows.Data;
-using Messenger.Commons.Network;
 
 namespace Messenger.Views
 {

@@ -138,7 +138,7 @@ namespace Messenger.Views
 
         public void ConFirmAlarm()
         {
-            _alarmListViewModel.SetUnReadCount();
+            _alarmListViewModel.SetUnReadCount(false);
         }
 
         public bool IsCheckedAlarmTab()

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using Messenger.ViewModels;
-using Messenger.Common;
 namespace Messenger.Views
 {
     /// <summary>

@@ -281,7 +281,7 @@ namespace Messenger.Views
             // Setting.DefaultGroup unchanged.
             if (OfficeComboBox.SelectedItem != null && !OfficeComboBox.SelectionBoxItem.ToString().Equals(Office.Instance().SelectedGroupId()))
             {
-                this.ConfirmBoxWindow.Show(this, this.FindResource("STR_TITLE_ALARM").ToString(), this.FindResource("STR_DEFAULTGROUPCHANGE_MSG").ToString(), delegate(object click, RoutedEventArgs arg)
+                ConfirmBoxWindow.Show(this, this.FindResource("STR_TITLE_ALARM").ToString(), this.FindResource("STR_DEFAULTGROUPCHANGE_MSG").ToString(), delegate(object click, RoutedEventArgs arg)
                 {
                     Setting.Instance().DefaultGroup = (string)Setting.Instance().SaveRegistry("GENERAL", "DEFAULTGROUP", this.OfficeComboBox.SelectionBoxItem.ToString());
                     _parent.CheckTimeBreakLogout();

@@ -7,8 +7,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using Messenger;
-using Messenger.Common;
-using Messenger.Controls;
 using Messenger.ViewModels;
 
 namespace Messenger.Views

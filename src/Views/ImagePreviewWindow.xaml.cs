@@ -1162,7 +1162,7 @@ namespace Messenger.Views
             if (inkcanvas.EditingMode == InkCanvasEditingMode.Ink)
             {
                 var image = ResourceUtils.GetBitmapImageResource("BRUSH_EDIT_N");
-                inkcanvas.Cursor = CursorUtils.CreateCursor(image);
+                inkcanvas.Cursor = CursorUtils.CreateCursor(image, 0, image.Height);
             }
             else
             {

@@ -1,5 +1,4 @@
 using Messenger.Commons.Extensions;
-using Messenger.Commons.Security;
 using Messenger.Models;
 using Messenger.ViewModels;
 using System.Windows.Controls;

@@ -94,7 +94,7 @@ namespace Messenger.Views
         /// <summary>
         /// ESC 키 눌렀을 때 닫히도록 처리
         /// </summary>
-        private void PaperBaseWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        protected void PaperBaseWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {

@@ -11,7 +11,6 @@ using Messenger.Models;
 using Messenger.Commons.Utils;
 using Newtonsoft.Json.Linq;
 using Messenger.Commons;
-using Messenger.Commons.Utils.XtMessageBox;
 using System.Diagnostics;
 
 namespace Messenger.Views

@@ -9,7 +9,6 @@ using Messenger.Commons.Utils;
 using Messenger.Models;
 using System.Media;
 using Messenger.Properties;
-using Messenger.Commons.Localization;
 using Messenger.ViewModels;
 
 #endregion

@@ -11,7 +11,6 @@ using System.Text;
 using Messenger.Models;
 using Messenger.Commons;
 using Messenger.Commons.Utils;
-using Messenger.Commons.Mvvm;
 using RestSharp;
 using System.Runtime.Serialization.Json;
 using System.Diagnostics;

@@ -1,0 +1,40 @@
+namespace Messenger.Commons
+{
+    /// <summary>
+    /// Where a window sits relative to its parent window. Same takes the parent's position; the
+    /// names are stored in the registry (WindowSettings LastDockLocation).
+    /// </summary>
+    public enum WindowSettingsDockLocation
+    {
+        None,
+        Same,
+        Left,
+        Right,
+        Top,
+        Bottom,
+        LeftBottom,
+        RightBottom
+    }
+
+    /// <summary>
+    /// Image file formats. The names double as file extensions and as BitmapEncoderFactory types.
+    /// </summary>
+    public enum ImageFormat
+    {
+        PNG,
+        JPG,
+        GIF,
+        BMP
+    }
+
+    /// <summary>
+    /// The language index stored in Setting.SelectLanguage: 0 Korean, 1 English, 2 Chinese
+    /// (JA is the name the sign-in request code uses for index 2).
+    /// </summary>
+    public enum MultiLanguage
+    {
+        KO = 0,
+        EN = 1,
+        JA = 2
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.ComponentModel;
+using System.Threading;
+using Messenger.Networks;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Messenger.Tests
+{
+    /// <summary>
+    /// Starts a BackgroundWorker call of the code and waits for the NetResult that it completes with.
+    /// </summary>
+    public static class Wait
+    {
+        public static NetResult For(Action<RunWorkerCompletedEventHandler> start)
+        {
+            // Without a context the completion runs on the thread pool, not on the blocked test thread.
+            SynchronizationContext.SetSynchronizationContext(null);
+            var done = new ManualResetEventSlim();
+            NetResult result = null;
+            start((sender, e) => { result = e.Result as NetResult; done.Set(); });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "no answer");
+            return result;
+        }
+    }
+}
