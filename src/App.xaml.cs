@@ -21,6 +21,7 @@ namespace Messenger
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            DispatcherHelper.Initialize();
             Setting.Instance().AllLoadRegistry();
 
             MainWindow mainWindow = new MainWindow();

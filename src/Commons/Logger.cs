@@ -18,17 +18,21 @@ namespace Messenger.Commons
     {
         private static readonly ILog Log;
 
+        /// <summary>
+        /// The log file; the server may ask for it (MsgFileTransfer.UploadLog).
+        /// </summary>
+        public static readonly string LogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            "Messenger", "Logs", "Messenger.log");
+
         static Logger()
         {
-            string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "Messenger", "Logs", "Messenger.log");
 
             PatternLayout layout = new PatternLayout("%date [%thread] %-5level - %message%newline%exception");
             layout.ActivateOptions();
 
             RollingFileAppender appender = new RollingFileAppender
             {
-                File = logFilePath,
+                File = LogFilePath,
                 AppendToFile = true,
                 RollingStyle = RollingFileAppender.RollingMode.Size,
                 MaximumFileSize = "1MB",

@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using Messenger.Commons;
 using Messenger.Networks;
 
 namespace Messenger.Models
@@ -10,6 +14,11 @@ namespace Messenger.Models
     /// </summary>
     public class MsgFileTransfer
     {
+        /// <summary>
+        /// The file server; files are fetched from its transfer/download (ImagePreviewWindow).
+        /// </summary>
+        private const string FileServerUrl = "https://fileserver.example/transfer/";
+
         #region FileBox state
 
         // Set by FileBox while a batch of downloads runs.
@@ -53,9 +62,36 @@ namespace Messenger.Models
 
         #region Log
 
+        /// <summary>
+        /// Sends the client's log file to the file server when the server asks for it (RESLog).
+        /// The file is read shared, since the logger keeps writing to it.
+        /// </summary>
         public void UploadLog()
         {
-            throw new NotImplementedException();
+            try
+            {
+                byte[] log;
+                using (FileStream stream = new FileStream(Logger.LogFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (MemoryStream copy = new MemoryStream())
+                {
+                    stream.CopyTo(copy);
+                    log = copy.ToArray();
+                }
+
+                Dictionary<string, object> parameters = new Dictionary<string, object>();
+                parameters.Add("userSeq", Auth.Instance().UserSeq);
+                parameters.Add("access_token", Auth.Instance().Authkey);
+                parameters.Add("file", new FileParameter(log, Path.GetFileName(Logger.LogFilePath)));
+
+                using (HttpWebResponse response = FormUpload.MultipartFormDataPost(FileServerUrl + "log", "Messenger", parameters))
+                {
+                    Logger.Info("Log upload : {0}", response.StatusCode);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+            }
         }
 
         #endregion
