@@ -115,13 +115,15 @@ namespace Messenger.Networks
         }
 
         /// <summary>
-        /// Unlike WebSocketClose, this leaves _isLogout as it is, so a Closed event raised after it
-        /// can still lead to a reconnect.
+        /// Unlike WebSocketClose, this leaves _isLogout as it is. The old socket's Closed is
+        /// detached first: closing a dropped socket raises Closed again, which would start another
+        /// reconnect from inside this one.
         /// </summary>
         public void Disconnect()
         {
             if (webSocketClient != null)
             {
+                webSocketClient.Closed -= OnClosed;
                 webSocketClient.Close();
                 webSocketClient = null;
             }

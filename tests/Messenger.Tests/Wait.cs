@@ -19,8 +19,11 @@ namespace Messenger.Tests
             SynchronizationContext.SetSynchronizationContext(null);
             var done = new ManualResetEventSlim();
             NetResult result = null;
-            start((sender, e) => { result = e.Result as NetResult; done.Set(); });
+            Exception error = null;
+            // e.Result rethrows what DoWork threw, which would end the test host on the thread pool.
+            start((sender, e) => { if (e.Error != null) error = e.Error; else result = e.Result as NetResult; done.Set(); });
             Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "no answer");
+            Assert.True(error == null, "the worker threw: " + error);
             return result;
         }
     }
