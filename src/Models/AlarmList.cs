@@ -194,23 +194,11 @@ namespace Messenger.Models
                     case ("delete"):
                         if(args.AlarmType.Equals("mail"))
                         {
-                            MailAlarms.ForEach(delegate (Alarm alarm)
-                            {
-                                if (alarm.Id.Equals(args.NotiUid))
-                                {
-                                    MailAlarms.Remove(alarm);
-                                }
-                            });
+                            MailAlarms.RemoveAll(alarm => alarm.Id.Equals(args.NotiUid));
                         }
                         else
                         {
-                            this.Alarms.ForEach(delegate (Alarm alarm)
-                            {
-                                if (alarm.Id.Equals(args.NotiUid))
-                                {
-                                    this.Alarms.Remove(alarm);
-                                }
-                            });
+                            this.Alarms.RemoveAll(alarm => alarm.Id.Equals(args.NotiUid));
                         }
                         break;
                     case ("deleteall"):

@@ -324,9 +324,57 @@ namespace Messenger.Views
         }
 
         public void CallBuddyTaskBar(OrgFavoritesArgs args, string type) { throw new NotImplementedException(); }
-        public void CallAlarmListTaskBar(AlarmViewModel alarmViewModel) { throw new NotImplementedException(); }
-        public void ReadAlarm(AlarmViewModel alarmViewModel) { throw new NotImplementedException(); }
-        public void ConfirmAlarm() { throw new NotImplementedException(); }
+
+        /// <summary>
+        /// The popup of an office or mail alarm (or a paper notice) in the lowest free slot; its
+        /// click opens the alarm's link.
+        /// </summary>
+        public void CallAlarmListTaskBar(AlarmViewModel alarmViewModel)
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                TaskBarWindow taskBarWindow = new TaskBarWindow(this, alarmViewModel, TakeTaskBarSlot());
+                taskBarWindow.SetLink(alarmViewModel.Link);
+                taskBarWindow.Show();
+            });
+        }
+
+        /// <summary>
+        /// A popup's click marks its alarm read through the list it belongs to.
+        /// </summary>
+        public void ReadAlarm(AlarmViewModel alarmViewModel)
+        {
+            if (alarmViewModel.Type.Equals("mail"))
+                _mailAlarmListView.MailAlarmListViewModel.ReadAlarm(alarmViewModel);
+            else
+                _alarmListView.AlarmListViewModel.ReadAlarm(alarmViewModel);
+        }
+
+        /// <summary>
+        /// A popup's click takes one off the office alarms' unread count and shows it.
+        /// </summary>
+        public void ConfirmAlarm()
+        {
+            _alarmListView.ConFirmAlarm();
+            _alarmListView.RefreshUnReadAlarmCount();
+        }
+
+        /// <summary>
+        /// Opening the alarm tab reloads the office alarms and clears its badge.
+        /// </summary>
+        private void AlarmTabItem_Click(object sender, RoutedEventArgs e)
+        {
+            _alarmListView.RefreshLayout();
+        }
+
+        /// <summary>
+        /// Opening the mail tab marks the mail alarms seen and clears its badge.
+        /// </summary>
+        private void maillinkbtn_Click(object sender, RoutedEventArgs e)
+        {
+            _mailAlarmListView.RefreshLayout();
+        }
+
         public void NewMessageAlarmClick() { throw new NotImplementedException(); }
         public void AddBuddyTaskBarClick() { throw new NotImplementedException(); }
 
