@@ -81,7 +81,7 @@ namespace Messenger.Tests
                     // under Mono (Transport.Send names Application), so the frame is not checked here.
                     Assert.True(SpinWait.SpinUntil(() => GlobalFunc.IsLoginComplete, TimeSpan.FromSeconds(10)), "not opened");
                     Assert.True(Transport.Instance().IsConnect());
-                    Assert.Equal(1, socket.Connections);
+                    Assert.True(SpinWait.SpinUntil(() => socket.Connections == 1, TimeSpan.FromSeconds(5)), "handshakes: " + socket.Connections);
                     LogOut(socket);
                 });
             }
