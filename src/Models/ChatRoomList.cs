@@ -642,7 +642,8 @@ namespace Messenger.Models
         }
 
         /// <summary>
-        /// Only the displayed title changes; Subject is left as is.
+        /// Only the displayed title changes; Subject is left as is. An open floating window of
+        /// the room takes the new title too.
         /// </summary>
         public void RoomModifySubject(string roomSeq, string subject)
         {
@@ -651,14 +652,16 @@ namespace Messenger.Models
             {
                 room.Joined_UserName = subject;
             }
+            ModifyFloatingRoomName(roomSeq, subject);
         }
 
         /// <summary>
         /// Updates the last message of a known room in place without reordering Rooms. For an
         /// unknown room it only raises the event with BCreate true and the message details.
-        /// RoomListReplaceEvent is raised in both cases; a null message does nothing.
+        /// RoomListReplaceEvent is raised in both cases; a null message does nothing. roomType,
+        /// when known (a Notify for a room with no window), goes with a room to be created.
         /// </summary>
-        public void ReplaceChatRoomInfo(ChatMessage Message)
+        public void ReplaceChatRoomInfo(ChatMessage Message, string roomType = null)
         {
             if (Message != null)
             {
@@ -680,6 +683,7 @@ namespace Messenger.Models
                     arg.RoomSeq = Message.RoomSeq;
                     arg.MsgSeq = Message.MsgSeq;
                     arg.Message = Message.Message;
+                    arg.RoomType = roomType;
                 }
                 this.RoomListReplaceEvent(this, arg);
             }

@@ -92,6 +92,9 @@ namespace Messenger.Models
 
             request.AddParameter("key_type", "v2");
 
+            // A reply without a "data" list is a failure too; the handler reads e.Result.
+            e.Result = new Messenger.Networks.NetResult(tempE.IsGet ? Protocol.GETADMININFO : Protocol.SETADMININFO, NetStatus.ERROR, null);
+
             try
             {
                 IRestResponse response = client.Execute(request);
@@ -107,8 +110,8 @@ namespace Messenger.Models
                 bool adminFlag = false;
                 JObject json = JObject.Parse(response.Content);
                 var tokResult = json["data"];
-                // When "data" is missing or not an array, no branch sets e.Result and the handler
-                // receives null. Only the first element is examined.
+                // When "data" is missing or not an array, the ERROR result set above stays. Only
+                // the first element is examined.
                 if (tokResult != null && tokResult is JArray)
                 {
 

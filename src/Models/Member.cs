@@ -6,8 +6,18 @@ namespace Messenger.Models
     /// </summary>
     public abstract class Member : BaseModel
     {
+        private string _name;
+
         public string Id { get; set; }
 
-        public string Name { get; set; }
+        /// <summary>
+        /// A change (group notice, language change, profile) shows at once in every node that
+        /// shows this member.
+        /// </summary>
+        public string Name
+        {
+            get { return _name; }
+            set { _name = value; ViewModelPropertyChange("Name"); }
+        }
     }
 }

@@ -8,6 +8,11 @@ namespace Messenger.Models
     /// </summary>
     public class User : Member
     {
+        private string _pos;
+        private string _talk;
+        private string _photoUrl;
+        private UserStatus _status;
+
         public string UserSeq { get; set; }
 
         /// <summary>
@@ -18,14 +23,27 @@ namespace Messenger.Models
         /// <summary>
         /// Position (job title).
         /// </summary>
-        public string Pos { get; set; }
+        public string Pos
+        {
+            get { return _pos; }
+            set { _pos = value; ViewModelPropertyChange("Pos"); }
+        }
 
         /// <summary>
-        /// Today's message (status text).
+        /// Today's message (status text). The server's notices change it on the model, and the
+        /// tree nodes that show the user are told.
         /// </summary>
-        public string Talk { get; set; }
+        public string Talk
+        {
+            get { return _talk; }
+            set { _talk = value; ViewModelPropertyChange("Talk"); }
+        }
 
-        public string PhotoUrl { get; set; }
+        public string PhotoUrl
+        {
+            get { return _photoUrl; }
+            set { _photoUrl = value; ViewModelPropertyChange("PhotoUrl"); }
+        }
 
         /// <summary>
         /// How the user was added to a list: "MEMBER" or "BUDDY".
@@ -57,7 +75,14 @@ namespace Messenger.Models
 
         public bool IsSelectedItem { get; set; }
 
-        public UserStatus Status { get; set; }
+        /// <summary>
+        /// Presence, set by Office from the status replies; the presence icons follow it.
+        /// </summary>
+        public UserStatus Status
+        {
+            get { return _status; }
+            set { _status = value; ViewModelPropertyChange("Status"); }
+        }
 
         /// <summary>
         /// Builds the user of a CS chat room from one entry of the room's "users" (RESRoomInfo).

@@ -88,6 +88,9 @@ namespace Messenger.ViewModels
 
             _transport.MobileReadEvent += OnMobileReadEvent;
 
+            _transport.NotifyEvent += OnNotifyEvent;
+            _transport.OrgGroupRoomEvent += OnOrgGroupRoomEvent;
+
             Count.Instance().CompleateEvent += OnCompleateEvent;
 
             
@@ -314,6 +317,14 @@ namespace Messenger.ViewModels
             //Restart에 적용
             _mainWindow.RedrawMsgCount();
 
+            // The first room list is built silently (FirstReq), so it is shown here, as is the
+            // list after a reconnect.
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                if (!_mainWindow.RoomListView.bSearchModel)
+                    _mainWindow.RoomListView.ViewModel.RefreshRoomList();
+            });
+
             BReconnect = false;
         }
 
@@ -400,6 +411,72 @@ namespace Messenger.ViewModels
                     _mainWindow.CallTaskBar("User", user.Name + (string)Application.Current.FindResource("STR_LOGINUSERNOTI_MESSAGE"), "", "", user.UserSeq);
                 }
             }
+        }
+
+        /// <summary>
+        /// A message came for a room with no open chat window (Transport's Notify). The room list
+        /// shows it; a room not listed yet is added with its type. A message of the user's own,
+        /// sent from another device, ends there. Any other message marks the room unread and
+        /// builds the room's chat window on the Chat that Transport has just made: shown when
+        /// NoticeChatViewRun is on, else minimized, flashing only in a room with notifications on.
+        /// In such a room the taskbar button flashes (FlashStatusBar) and, with chat notices on
+        /// (NoticeChat), a popup comes: ChatAlarm shows sender and text and opens the room on a
+        /// click, while the window waits minimized; NewMessage only says that a message came, as
+        /// the window has come up itself.
+        /// </summary>
+        private void OnNotifyEvent(object sender, EventArgs e)
+        {
+            NotifyArgs args = e as NotifyArgs;
+
+            ChatMessage message = new ChatMessage();
+            message.RoomSeq = args.RoomSeq;
+            message.MsgSeq = args.MsgSeq;
+            message.Message = args.Message;
+            message.UserSeq = args.UserSeq;
+            message.SentDate = DateTime.Today.Date.ToString("yyyy-MM-dd");
+            message.SentTime = DateTime.Now.ToString("HH:mm");
+            ChatRoomList.Instance().ReplaceChatRoomInfo(message, args.RoomType);
+
+            if (args.UserSeq.Equals(Auth.Instance().UserSeq))
+                return;
+
+            ChatRoom chatRoom = ChatRoomList.Instance().FindRoom(args.RoomSeq);
+            if (chatRoom != null && !chatRoom.IsBlink)
+            {
+                chatRoom.IsBlink = true;
+                _mainWindow.IncreaseUnReadMsgCount();
+            }
+
+            bool viewRun = Setting.Instance().NoticeChatViewRun;
+            CreateNotifiedWindow(args.RoomSeq, false, viewRun, false, false, false, "", "", "", null, args.UseFlash);
+
+            if (args.UseFlash)
+            {
+                if (Setting.Instance().FlashStatusBar)
+                    _mainWindow.FlashMainWindow();
+
+                if (Setting.Instance().NoticeChat)
+                    _mainWindow.CallChatTaskBar(viewRun ? "NewMessage" : "ChatAlarm", args);
+            }
+        }
+
+        /// <summary>
+        /// A group's room changed (Transport's group notices, after OrgGroupTreeEvent has updated
+        /// the tree). The room of a closed group, or of one the user was taken out of, is gone:
+        /// its chat and floating windows close. The room list is then asked for again, so it
+        /// shows a new room, a new name or picture, or no longer the room.
+        /// </summary>
+        private void OnOrgGroupRoomEvent(object sender, EventArgs e)
+        {
+            OrgGroupArgs args = e as OrgGroupArgs;
+
+            if (args.Method.Equals("GroupCloseWebNotify") || args.Method.Equals("GroupDeleteMemberWebNotify"))
+            {
+                ChatList.Instance().Remove(args.RoomSeq);
+                DispatcherHelper.CheckBeginInvokeOnUI(() => ChatRoomList.Instance().EscapeFloatingRoom(args.RoomSeq));
+            }
+
+            ChatRoomList.Instance().ReqRoomList();
         }
 
         #endregion

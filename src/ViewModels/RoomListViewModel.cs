@@ -125,6 +125,8 @@ namespace Messenger.ViewModels
         /// <summary>
         /// Search results replace the rows only while the view is still in search mode. A
         /// rebuilt room list is shown only outside search mode; leaving search mode shows it.
+        /// The rebuilt list carries the server's unread flags, so the unread badge is counted
+        /// again.
         /// </summary>
         private void OnLoaded(object sender, EventArgs e)
         {
@@ -145,9 +147,11 @@ namespace Messenger.ViewModels
                     _view.SetSearchEmptyRoomList(_rooms.Count == 0);
                     _view.SearchCompleate();
                 }
-                else if (!_view.bSearchModel)
+                else
                 {
-                    RefreshRoomList();
+                    _view.MainWindow.RedrawMsgCount();
+                    if (!_view.bSearchModel)
+                        RefreshRoomList();
                 }
             }, DispatcherPriority.Normal);
         }

@@ -71,6 +71,12 @@ namespace Messenger.Views
             FavoritesAdd();
             DataContext = _favorites;
             _parent = parent;
+
+            // The saved favorites also fill the main window's quick menu, in slot order.
+            _tempFavoritesList.OrderBy(item => item.FavoriteNum).ToList().ForEach(favorite =>
+            {
+                _parent.SetAddMenu(favorite.Page, favorite.ImageSource, true);
+            });
         }
 
         /// <summary>
@@ -262,45 +268,7 @@ namespace Messenger.Views
                 // favorite.
                 if (vm.ImageSource.LastIndexOf("_G.png") == -1)
                 {
-                    if (vm.Page.CompareTo("paper") == 0)
-                    {
-                        _parent.CallTotalPaperBox(false);
-                    }
-                    else if (vm.Page.CompareTo("paperOld") == 0)//구버전 체크
-                    {
-                        if (!_parent.IsPaper("elvivex.com"))
-                        {
-                            _parent.CallTotalPaperBox(true);
-                        }
-                        else
-                        {
-                            WebBrowserWindow wbw = _parent.GetPaper("elvivex.com");
-                            wbw.Activate();
-                            wbw.Show();
-                        }
-                    }
-                    else if (vm.Page.CompareTo("smspopup") == 0)
-                    {
-                        // Opens SMS sending with no preset values.
-                        _parent.CallSendSMS("", "");
-                    }
-                    else if (vm.Page.CompareTo("grouphardlink") == 0)
-                    {
-                        // The WebHardLink setting chooses between opening the web hard as a web
-                        // link and opening it through WebHardOpen.
-                        if (Setting.Instance().WebHardLink == true)
-                        {
-                            _parent.WebLinkOpen(vm.Page, false, "");
-                        }
-                        else
-                        {
-                            _parent.WebHardOpen();
-                        }
-                    }
-                    else
-                    {
-                        _parent.WebLinkOpen(vm.Page, false, "");
-                    }
+                    OpenFavorite(vm.Page);
                 }
                 else
                 {
@@ -331,7 +299,8 @@ namespace Messenger.Views
                             // The count includes this item, so with two already pinned the new one
                             // gets 3.
                             vm.FavoriteNum = addedCnt;
-                            _parent.SetAddMenu(vm.Page, vm.ImageSource, true);
+                            // The tile shows its grey edit image; the quick menu gets the normal one.
+                            _parent.SetAddMenu(vm.Page, vm.ImageSource.Substring(0, vm.ImageSource.LastIndexOf("_G.png")) + ".png", true);
                             _addedFavoritesList.Add(vm);
                         }
                         else
@@ -350,6 +319,52 @@ namespace Messenger.Views
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Opens the service of a tile; the main window's quick menu opens its favorites here too.
+        /// </summary>
+        public void OpenFavorite(string page)
+        {
+            if (page.CompareTo("paper") == 0)
+            {
+                _parent.CallTotalPaperBox(false);
+            }
+            else if (page.CompareTo("paperOld") == 0)//구버전 체크
+            {
+                if (!_parent.IsPaper("elvivex.com"))
+                {
+                    _parent.CallTotalPaperBox(true);
+                }
+                else
+                {
+                    WebBrowserWindow wbw = _parent.GetPaper("elvivex.com");
+                    wbw.Activate();
+                    wbw.Show();
+                }
+            }
+            else if (page.CompareTo("smspopup") == 0)
+            {
+                // Opens SMS sending with no preset values.
+                _parent.CallSendSMS("", "");
+            }
+            else if (page.CompareTo("grouphardlink") == 0)
+            {
+                // The WebHardLink setting chooses between opening the web hard as a web
+                // link and opening it through WebHardOpen.
+                if (Setting.Instance().WebHardLink == true)
+                {
+                    _parent.WebLinkOpen(page, false, "");
+                }
+                else
+                {
+                    _parent.WebHardOpen();
+                }
+            }
+            else
+            {
+                _parent.WebLinkOpen(page, false, "");
             }
         }
 

@@ -154,8 +154,13 @@ namespace Messenger.Views
             });
         }
 
+        /// <summary>
+        /// However the window closed, its room is no longer floating, so the room list's menu
+        /// can open it again.
+        /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
+            ChatRoomList.Instance().RemoveFloatingRoom(_floatingChatRoomViewModel.RoomSeq);
         }
 
         private void DeleteRegistry()

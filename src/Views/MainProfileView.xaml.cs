@@ -1,6 +1,7 @@
 using Messenger.Commons.Extensions;
 using Messenger.Models;
 using Messenger.ViewModels;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
@@ -18,12 +19,24 @@ namespace Messenger.Views
             InitializeComponent();
 
             _mainWindow = mainWindow;
+            // The view is made with the main window, before any sign-in; it takes the signed-in
+            // user when it is shown.
+            IsVisibleChanged += OnIsVisibleChanged;
+        }
+
+        /// <summary>
+        /// The main screen is shown after each sign-in (MainWindow.LoginComplete), when the user's
+        /// node exists (RESConnUserSeq → Office.MakeMyInfo); a new sign-in brings a new node.
+        /// </summary>
+        private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
             User user;
-            // TryGetValue leaves user null when the signed-in user's number is missing from
-            // UserMap, and MyInfoViewModel then receives null.
-            Office.Instance().UserMap.TryGetValue(Auth.Instance().UserSeq, out user);
-            var viewModel = new MyInfoViewModel(user, null);
-            DataContext = viewModel;
+            if (!IsVisible || Auth.Instance().UserSeq == null || !Office.Instance().UserMap.TryGetValue(Auth.Instance().UserSeq, out user))
+                return;
+
+            MyInfoViewModel current = DataContext as MyInfoViewModel;
+            if (current == null || current.Member != user)
+                DataContext = new MyInfoViewModel(user, null);
         }
 
         private void Profile_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -1,16 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using Messenger.Commons;
 using Messenger.Commons.Utils;
 using Messenger.Models;
 using Messenger.Networks;
+using Messenger.Resources.Control;
 using Messenger.ViewModels;
 
 namespace Messenger.Views
@@ -141,6 +145,7 @@ namespace Messenger.Views
                 _alarmListView.InitAlarmListView();
                 _mailAlarmListView.InitAlarmListView();
                 _besidesView.InitBesiodesViewWindow();
+                CloseProFileWin();
                 _unReadMsgCount = 0;
                 ShowCount(UnReadMsgBadge, 0);
                 ShowCount(PaperBadge, 0);
@@ -257,7 +262,6 @@ namespace Messenger.Views
             DispatcherHelper.CheckBeginInvokeOnUI(() => ConfirmBoxWindow.Show(this, title, message, modal, false));
         }
 
-        public void LanguageChange() { throw new NotImplementedException(); }
 
         /// <summary>
         /// Closing the window only hides it to the tray; CloseMiviMex exits.
@@ -305,6 +309,21 @@ namespace Messenger.Views
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 TaskBarWindow taskBarWindow = new TaskBarWindow(this, type, TakeTaskBarSlot(), message, senderName, userSeq, attachType);
+                taskBarWindow.Show();
+            });
+        }
+
+        /// <summary>
+        /// The popup for a message in a room with no open chat window: ChatAlarm shows sender
+        /// and text and opens the room on a click, NewMessage only says that a message came.
+        /// </summary>
+        public void CallChatTaskBar(string type, NotifyArgs args)
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                TaskBarWindow taskBarWindow = new TaskBarWindow(this, type, TakeTaskBarSlot(), args.Message, args.SenderName,
+                    args.UserSeq, args.AttachType, args.WSettingName, args.WPhotoUrl);
+                taskBarWindow.SetChatData(args.RoomSeq, args.MsgSeq);
                 taskBarWindow.Show();
             });
         }
@@ -375,7 +394,17 @@ namespace Messenger.Views
             _mailAlarmListView.RefreshLayout();
         }
 
-        public void NewMessageAlarmClick() { throw new NotImplementedException(); }
+
+        /// <summary>
+        /// A click on the NewMessage popup (a message came while its chat window came up by
+        /// itself): the main window shows its room list.
+        /// </summary>
+        public void NewMessageAlarmClick()
+        {
+            ShowMainWindow();
+            RoomListTabItem.IsChecked = true;
+        }
+
         public void AddBuddyTaskBarClick() { throw new NotImplementedException(); }
 
         /// <summary>
@@ -493,22 +522,282 @@ namespace Messenger.Views
 
         #region menus, web pages, papers and profile
 
-        public void WebLinkOpen(string linkType, bool isUrl = false, string param = "") { throw new NotImplementedException(); }
-        public void WebHardOpen() { throw new NotImplementedException(); }
-        public void SetAddMenu(string page, string imageSource, bool add) { throw new NotImplementedException(); }
-        public void ClearMenu() { throw new NotImplementedException(); }
-        public void CallTotalPaperBox(bool old) { throw new NotImplementedException(); }
-        public bool IsPaper(string key) { throw new NotImplementedException(); }
-        public WebBrowserWindow GetPaper(string key) { throw new NotImplementedException(); }
         public void CallReadPaper(string paperNo, string group, bool isSend, bool isPopup) { throw new NotImplementedException(); }
         public void CallSendPaper(string userSeq, string msgNo, string msgType, string group) { throw new NotImplementedException(); }
         public void SaveLastSendingPaper(SendingPaperViewModel sendingPaperViewModel) { throw new NotImplementedException(); }
         public void ReleaseLastSendingPaper() { throw new NotImplementedException(); }
-        public void CallChatting(string userAccount) { throw new NotImplementedException(); }
-        public void CallSendSMS(string hpNumber, string group) { throw new NotImplementedException(); }
-        public void CallUserInfo(string userNo) { throw new NotImplementedException(); }
-        public void CreateProFileWin() { throw new NotImplementedException(); }
-        public void CloseProFileWin() { throw new NotImplementedException(); }
+
+        #endregion
+
+        #region side menu, web pages and profile (issue 13)
+
+        /// <summary>
+        /// The key under which the side menu asks for the web paper box (IsPaper, GetPaper).
+        /// </summary>
+        private const string PaperBoxKey = "elvivex.com";
+
+        /// <summary>
+        /// Open web pages that a second call brings forward instead of opening again: the paper box
+        /// and the user info pages. A window leaves when it closes.
+        /// </summary>
+        private Dictionary<string, WebBrowserWindow> _webBrowserWindows = new Dictionary<string, WebBrowserWindow>();
+        private ProfileWindow _profileWindow;
+
+        /// <summary>
+        /// Opens a groupware page: linkType is a Prefix viewcode, or a whole address (an alarm's
+        /// link; TaskBarWindow hands one on without isUrl, and no viewcode is an absolute address).
+        /// Setting.OtherLinkBrowser picks the browser: 1 the default browser, else the program's own
+        /// browser window.
+        /// </summary>
+        public void WebLinkOpen(string linkType, bool isUrl = false, string param = "")
+        {
+            Uri uri = isUrl || MakeUri(linkType) != null ? MakeUri(linkType) : WebLinkUri(linkType, param);
+            if (uri == null)
+            {
+                Logger.Error("[WebLinkOpen] {0}", linkType);
+                CallConfirmBox(FindResource("STR_ERROR_ALARM") as string, FindResource("STR_WEB_ERROR") as string, true);
+                return;
+            }
+
+            if (Setting.Instance().OtherLinkBrowser == 1)
+            {
+                try
+                {
+                    Process.Start(uri.AbsoluteUri);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex);
+                    CallConfirmBox(FindResource("STR_ERROR_ALARM") as string, FindResource("STR_WEB_ERROR") as string, true);
+                }
+            }
+            else
+            {
+                CreateWebBrowserWindow("Link", null).CallLink(uri);
+            }
+        }
+
+        /// <summary>
+        /// The web hard in the program's own browser window; the side menu comes here when the
+        /// configuration does not open it in the browser (Setting.WebHardLink).
+        /// </summary>
+        public void WebHardOpen()
+        {
+            Uri uri = WebLinkUri("grouphardlink", "");
+            if (uri == null)
+            {
+                Logger.Error("[WebHardOpen] grouphardlink");
+                CallConfirmBox(FindResource("STR_ERROR_ALARM") as string, FindResource("STR_WEB_ERROR") as string, true);
+                return;
+            }
+
+            CreateWebBrowserWindow("Link", null).CallLink(uri);
+        }
+
+        /// <summary>
+        /// The page of a Prefix viewcode (GetTypeLink + GetData), signed in with the session like
+        /// the program's other web pages: key, auth_key, user_id, domain, key_type and, for a group
+        /// install, group, encrypted with the request's key, in the query. param is the page's own
+        /// argument (a mail's receivers, a group's number), sent encrypted as param. Null when the
+        /// domain has no such page.
+        /// </summary>
+        private Uri WebLinkUri(string viewcode, string param)
+        {
+            string link = Prefix.Instance().GetTypeLink(viewcode);
+            string path = Prefix.Instance().GetData(viewcode);
+            if (link == null || path == null)
+                return null;
+
+            Cryptor cryptor = new Cryptor();
+            Dictionary<string, string> query = new Dictionary<string, string>();
+            query["key"] = cryptor.CreateIV(32);
+            query["auth_key"] = cryptor.Encrypt256(Auth.Instance().Authkey);
+            query["user_id"] = cryptor.Encrypt256(Auth.Instance().OnlyId);
+            query["domain"] = cryptor.Encrypt256(Auth.Instance().Domain);
+            query["key_type"] = "v2";
+            if (Auth.Instance().Ishid)
+                query["group"] = cryptor.Encrypt256(Office.Instance().SelectedGroupId());
+            if (!String.IsNullOrEmpty(param))
+                query["param"] = cryptor.Encrypt256(param);
+
+            string parameters = String.Join("&", query.Select(pair => pair.Key + "=" + Uri.EscapeDataString(pair.Value)));
+            return MakeUri(link + path + (path.Contains("?") ? "&" : "?") + parameters);
+        }
+
+        /// <summary>
+        /// An absolute http(s) address, else null.
+        /// </summary>
+        private static Uri MakeUri(string address)
+        {
+            Uri uri;
+            if (Uri.TryCreate(address, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+                return uri;
+            return null;
+        }
+
+        /// <summary>
+        /// A web page window of the given mode, registered under key when one is given; the window
+        /// shows itself once its page has its size (WebBrowserWindow.SetWindowSize).
+        /// </summary>
+        private WebBrowserWindow CreateWebBrowserWindow(string mode, string key)
+        {
+            WebBrowserWindow window = new WebBrowserWindow(this, mode);
+            window.CloseWebBrowserEvent += OnCloseWebBrowserWindow;
+            if (key != null)
+                _webBrowserWindows[key] = window;
+            return window;
+        }
+
+        private void OnCloseWebBrowserWindow(object sender, EventArgs e)
+        {
+            foreach (string key in _webBrowserWindows.Where(pair => pair.Value == sender).Select(pair => pair.Key).ToList())
+                _webBrowserWindows.Remove(key);
+        }
+
+        /// <summary>
+        /// old: the web paper box (the side menu asks IsPaper first and brings an open one forward
+        /// with GetPaper). Otherwise the paper box window (issue 11).
+        /// </summary>
+        public void CallTotalPaperBox(bool old)
+        {
+            if (old)
+            {
+                CreateWebBrowserWindow("MsgBox", PaperBoxKey).CallTotalPaperBox();
+                return;
+            }
+
+            // issue 11: the paper box window.
+        }
+
+        public bool IsPaper(string key)
+        {
+            return _webBrowserWindows.ContainsKey(key);
+        }
+
+        public WebBrowserWindow GetPaper(string key)
+        {
+            WebBrowserWindow window;
+            _webBrowserWindows.TryGetValue(key, out window);
+            return window;
+        }
+
+        /// <summary>
+        /// SMS sending (web); hpNumber, if any, names the receivers (user numbers, comma-separated).
+        /// </summary>
+        public void CallSendSMS(string hpNumber, string group)
+        {
+            CreateWebBrowserWindow("SMS", null).CallSendSMS(hpNumber, group);
+        }
+
+        /// <summary>
+        /// A user's info page (web); one window per user.
+        /// </summary>
+        public void CallUserInfo(string userNo)
+        {
+            WebBrowserWindow window;
+            if (_webBrowserWindows.TryGetValue("UserInfo" + userNo, out window))
+            {
+                window.Activate();
+                return;
+            }
+
+            CreateWebBrowserWindow("UserInfo", "UserInfo" + userNo).CallUserInfo(userNo, Office.Instance().SelectedGroupId());
+        }
+
+        /// <summary>
+        /// A web page asks for a chat with the user of this account (JSCallbacks.CB_Chatting): a
+        /// room with that user, or the user's own room when it is the signed-in user.
+        /// </summary>
+        public void CallChatting(string userAccount)
+        {
+            string userSeq;
+            if (userAccount == null || !Office.Instance().UserDic.TryGetValue(userAccount, out userSeq))
+            {
+                Logger.Error("[CallChatting] NotFoundUser {0}", userAccount);
+                CallConfirmBox(FindResource("STR_ERROR_ALARM") as string, FindResource("STR_USER_NOTFOUND") as string, true);
+                return;
+            }
+
+            if (userSeq.Equals(Auth.Instance().UserSeq))
+                _mainWindowModel.REQRoomCreate(new List<string>(), "1");
+            else
+                _mainWindowModel.REQRoomCreate(new List<string> { userSeq }, "0");
+        }
+
+        /// <summary>
+        /// Adds or removes a side menu favorite in the quick menu beside the tabs; a click opens it
+        /// as its tile does.
+        /// </summary>
+        public void SetAddMenu(string page, string imageSource, bool add)
+        {
+            ImageButton button = AddMenuPanel.Children.OfType<ImageButton>().FirstOrDefault(item => page.Equals(item.Tag));
+            if (!add)
+            {
+                if (button != null)
+                    AddMenuPanel.Children.Remove(button);
+                return;
+            }
+
+            if (button != null)
+                return;
+
+            ImageSource image = new BitmapImage(new Uri(imageSource, UriKind.RelativeOrAbsolute));
+            button = new ImageButton();
+            button.Tag = page;
+            button.Margin = new Thickness(4, 0, 0, 0);
+            button.NormalImageSource = image;
+            button.OverImageSource = image;
+            button.PressedImageSource = image;
+            button.Click += (sender, e) => _besidesView.OpenFavorite(page);
+            AddMenuPanel.Children.Add(button);
+        }
+
+        public void ClearMenu()
+        {
+            AddMenuPanel.Children.Clear();
+        }
+
+        /// <summary>
+        /// App.languageChange has swapped the strings, which every DynamicResource follows; the texts
+        /// that were read once are set again here.
+        /// </summary>
+        public void LanguageChange()
+        {
+            _besidesView.LanguageChange();
+            _organizationView.LanguageChange();
+
+            _trayIcon.Text = FindResource("STR_MESSENGER") as string;
+            _trayIcon.ContextMenuStrip.Items[0].Text = FindResource("STR_OPEN") as string;
+            _trayIcon.ContextMenuStrip.Items[1].Text = FindResource("STR_LOGOUT") as string;
+            _trayIcon.ContextMenuStrip.Items[2].Text = FindResource("STR_EXIT") as string;
+        }
+
+        /// <summary>
+        /// The profile window (status, status message, photo); one at a time.
+        /// </summary>
+        public void CreateProFileWin()
+        {
+            if (_profileWindow == null)
+            {
+                _profileWindow = new ProfileWindow(this);
+                _profileWindow.Owner = this;
+            }
+
+            _profileWindow.Show();
+            _profileWindow.Activate();
+        }
+
+        /// <summary>
+        /// The profile window is done: at once, or when the photo's reply has come.
+        /// </summary>
+        public void CloseProFileWin()
+        {
+            if (_profileWindow != null)
+            {
+                _profileWindow.Close();
+                _profileWindow = null;
+            }
+        }
 
         #endregion
     }

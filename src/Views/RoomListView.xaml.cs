@@ -381,9 +381,15 @@ namespace Messenger.Views
             _viewModel.AlarmOnOffButtonOnClick(roomInfo.RoomSeq);
         }
 
+        /// <summary>
+        /// Opens the selected room's floating window next to the mouse, or moves its open one
+        /// there.
+        /// </summary>
         private void OnFloatChatRoom_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-
+            var roomInfo = RoomListBox.SelectedItem as RoomViewModel;
+            if (roomInfo != null)
+                ChatRoomList.Instance().CreateAndShowFloatingRoom(roomInfo.RoomSeq);
         }
     }
 }

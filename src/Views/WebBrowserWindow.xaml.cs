@@ -193,8 +193,8 @@ namespace Messenger.Views
 
         /// <summary>
         /// Joins the entries into "k1=v1&amp;k2=v2" in enumeration order; an empty dictionary gives
-        /// "". Keys and values are written without escaping, so they must already be valid in a
-        /// form or query string.
+        /// "". Values are escaped (the Base64 of the encrypted ones holds '+', '/' and '='); keys
+        /// are written as they are.
         /// </summary>
         private string MakeParameter(Dictionary<string, string> data)
         {
@@ -203,7 +203,7 @@ namespace Messenger.Views
             StringBuilder result = new StringBuilder();
             foreach (var items in data)
             {
-                result.AppendFormat("{0}={1}", items.Key, items.Value);
+                result.AppendFormat("{0}={1}", items.Key, Uri.EscapeDataString(items.Value));
 
                 if (i < data.Count - 1)
                 {
@@ -383,6 +383,20 @@ namespace Messenger.Views
             }
 
             myBrowser.Navigate(uri);
+        }
+
+        // 일반 링크
+        /// <summary>
+        /// Any other page (MainWindow.WebLinkOpen, WebHardOpen): it opens at once at a fixed size,
+        /// centred, and its place is not saved.
+        /// </summary>
+        public void CallLink(System.Uri uri)
+        {
+            _winKey = uri.AbsoluteUri;
+            TitleText.Text = uri.Host;
+            this.Title = uri.Host;
+            myBrowser.Navigate(uri);
+            SetWindowSize(_mode, _winKey, 1024, 700);
         }
 
         #endregion
