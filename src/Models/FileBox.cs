@@ -226,6 +226,11 @@ namespace Messenger.Models
             {
                 ChatRoomList.Instance().SearchError();
             }
+            else if (roomSeq.Equals(""))
+            {
+                // The file box searches all rooms at once; its own view shows the error.
+                FileSearchEvent(this, new EventArgs());
+            }
             else
             {
                 Chat chat = ChatList.Instance().Find(roomSeq);
@@ -268,77 +273,80 @@ namespace Messenger.Models
         /// <param name="imageFormat"></param>
         public void FileTransCallback(Protocol command, NetStatus status, MsgFile msgFile, int callbackIntData, string imageFormat)
         {
-            MsgFileTransfer msgFileTransfer = null;
-            _msgFileTransferList.TryGetValue(msgFile.MsgSeq, out msgFileTransfer);
-
-            if (msgFileTransfer != null && command == Protocol.DOWNLOAD_COMPLEATE)
+            // Several downloads complete on their own threads; the batch is counted under the lock.
+            lock (transferLock)
             {
-                if (status == NetStatus.NO_ERROR)
-                {
-                    msgFileTransfer.BError = false;
-                    SaveFileInfo saveFileInfo = new SaveFileInfo();
-                    saveFileInfo.WriteFileInfoData(msgFile.RoomSeq, msgFile);
-                }
-                else
-                {
-                    msgFileTransfer.BError = true;
-                    Logger.Error("status ERROR");
-                }
+                MsgFileTransfer msgFileTransfer = null;
+                _msgFileTransferList.TryGetValue(msgFile.MsgSeq, out msgFileTransfer);
 
-                msgFileTransfer.BCompleate = true;
-
-                //모든 파일전송이 완료된 경우 dictionary제거
-                if (_msgFileTransferList.Count(item => item.Value.BCompleate == false) == 0)
+                if (msgFileTransfer != null && command == Protocol.DOWNLOAD_COMPLEATE)
                 {
-                    //복수의 파일 transfer가 끝나면 destkop에 시스템 명령으로 저장된 폴더 위치를 열어줌
-                    if (_msgFileTransferList.Count > 1)
+                    if (status == NetStatus.NO_ERROR)
                     {
-                        if (Setting.Instance().FileSavePath != null && !Setting.Instance().FileSavePath.Equals(""))
-                        {
-                            string dirString = Setting.Instance().FileSavePath;
-                            DirectoryInfo directoryInfo = new DirectoryInfo(dirString);
-                            if (directoryInfo.Exists == true)
-                            {
-                                ProcessStartInfo procInfo = new ProcessStartInfo();
-                                procInfo.FileName = dirString;
-                                Process.Start(procInfo);
-                            }
-                        }
+                        msgFileTransfer.BError = false;
+                        SaveFileInfo saveFileInfo = new SaveFileInfo();
+                        saveFileInfo.WriteFileInfoData(msgFile.RoomSeq, msgFile);
                     }
                     else
                     {
-                        //단건 파일 실행
-                        FileInfo file = new FileInfo(msgFile.Path);
-                        if (file.Exists == true)
-                        {
-                            ProcessStartInfo procInfo = new ProcessStartInfo();
-                            procInfo.FileName = msgFile.Path;
-                            Process.Start(procInfo);
-                        }
+                        msgFileTransfer.BError = true;
+                        Logger.Error("status ERROR");
                     }
 
-                    //완료된 파일 msgSeq 전달
-                    FileBoxCompleateArgs completeargs = new FileBoxCompleateArgs();
-                    completeargs.MsgSeq = msgFile.MsgSeq;
-                    completeargs.FileSeq = msgFile.FileSeq;
-                    completeargs.Path = msgFile.Path;
-                    completeargs.NErrorCount = _msgFileTransferList.Count(item => item.Value.BError == true);//transfer error 갯수
+                    msgFileTransfer.BCompleate = true;
 
-                    _msgFileTransferList.Remove(msgFile.MsgSeq);
-
-                    _msgFileTransferList.ToList().ForEach(msgFileTran =>
+                    //모든 파일전송이 완료된 경우 dictionary제거
+                    if (_msgFileTransferList.Count(item => item.Value.BCompleate == false) == 0)
                     {
-                        if (msgFileTran.Value.BCompleate == true)
+                        //복수의 파일 transfer가 끝나면 destkop에 시스템 명령으로 저장된 폴더 위치를 열어줌
+                        if (_msgFileTransferList.Count > 1)
                         {
-                            _msgFileTransferList.Remove(msgFileTran.Key);//에러등으로 인해 complete의 플래그 값이지만 dictionary에 있는 경우
+                            if (Setting.Instance().FileSavePath != null && !Setting.Instance().FileSavePath.Equals(""))
+                            {
+                                string dirString = Setting.Instance().FileSavePath;
+                                DirectoryInfo directoryInfo = new DirectoryInfo(dirString);
+                                if (directoryInfo.Exists == true)
+                                {
+                                    ProcessStartInfo procInfo = new ProcessStartInfo();
+                                    procInfo.FileName = dirString;
+                                    Process.Start(procInfo);
+                                }
+                            }
                         }
-                    });
+                        else
+                        {
+                            //단건 파일 실행
+                            FileInfo file = new FileInfo(msgFile.Path);
+                            if (file.Exists == true)
+                            {
+                                ProcessStartInfo procInfo = new ProcessStartInfo();
+                                procInfo.FileName = msgFile.Path;
+                                Process.Start(procInfo);
+                            }
+                        }
 
-                    CompleateEvent.Invoke(this, completeargs);
+                        //완료된 파일 msgSeq 전달
+                        FileBoxCompleateArgs completeargs = new FileBoxCompleateArgs();
+                        completeargs.MsgSeq = msgFile.MsgSeq;
+                        completeargs.FileSeq = msgFile.FileSeq;
+                        completeargs.Path = msgFile.Path;
+                        completeargs.NErrorCount = _msgFileTransferList.Count(item => item.Value.BError == true);//transfer error 갯수
 
+                        _msgFileTransferList.Remove(msgFile.MsgSeq);
+
+                        _msgFileTransferList.ToList().ForEach(msgFileTran =>
+                        {
+                            if (msgFileTran.Value.BCompleate == true)
+                            {
+                                _msgFileTransferList.Remove(msgFileTran.Key);//에러등으로 인해 complete의 플래그 값이지만 dictionary에 있는 경우
+                            }
+                        });
+
+                        CompleateEvent.Invoke(this, completeargs);
+
+                    }
                 }
             }
-
         }
         #endregion thread
     }

@@ -56,6 +56,7 @@ namespace Messenger.ViewModels
             _fileBox = new FileBox();
             _fileBox.Loaded += OnLoaded;
             _fileBox.CompleateEvent = OnCompleateEvent;
+            _fileBox.FileSearchEvent = OnFileSearchEvent;
 
             FileBoxCommand = new DelegateCommand<object>(GetData);
         }
@@ -138,6 +139,8 @@ namespace Messenger.ViewModels
                         _fileItems.Add(folder);
                     }
                 }
+
+                _fileBoxview.SearchCompleate();
             }, DispatcherPriority.Normal);
 
         }
@@ -150,14 +153,29 @@ namespace Messenger.ViewModels
                 FileBoxCompleateArgs args = e as FileBoxCompleateArgs;
                 _fileBoxview.ShowCompleateMessage(args.NErrorCount);
 
-                // Marks the item whose MsgSeq matches as saved and records where the file went.
-                FileItemViewModel fileItemViewModel = _fileItems.FirstOrDefault(fileItem => ((FileItemViewModel)fileItem).MsgSeq == args.MsgSeq) as FileItemViewModel;
+                // Marks the item whose MsgSeq matches as saved and records where the file went; a
+                // failed download left no file, and a reloaded list may no longer hold the item.
+                FileItemViewModel fileItemViewModel = _fileItems.OfType<FileItemViewModel>().FirstOrDefault(fileItem => fileItem.MsgSeq == args.MsgSeq);
 
-                fileItemViewModel.BSavedFile = true;
-                fileItemViewModel.Path = args.Path;
+                if (fileItemViewModel != null && File.Exists(args.Path))
+                {
+                    fileItemViewModel.BSavedFile = true;
+                    fileItemViewModel.Path = args.Path;
+                }
 
             }, DispatcherPriority.Normal);
 
+        }
+
+        /// <summary>
+        /// The search failed (FileBox.SearchError): the view ends it and says so.
+        /// </summary>
+        private void OnFileSearchEvent(object sender, EventArgs e)
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                _fileBoxview.SearchError();
+            }, DispatcherPriority.Normal);
         }
 
         /// <summary>
@@ -210,8 +228,8 @@ namespace Messenger.ViewModels
 
         /// <summary>
         /// Returns fullPath unchanged if no file exists there. Otherwise it tries "name (1).ext",
-        /// "name (2).ext" and so on inside Setting.Instance().FileSavePath, so "report.pdf" becomes
-        /// "report (1).pdf". The loop stops at the first free number.
+        /// "name (2).ext" and so on in the same folder, so "report.pdf" becomes "report (1).pdf".
+        /// The loop stops at the first free number.
         /// </summary>
         private string CheckDuplicationFile(string fullPath)
         {
@@ -224,7 +242,7 @@ namespace Messenger.ViewModels
                 int i = 1;
                 while (true)
                 {
-                    returnFilePath = Setting.Instance().FileSavePath + @"\" + fileName + @" (" + Convert.ToString(i) + @")" + extension;
+                    returnFilePath = Path.Combine(Path.GetDirectoryName(fullPath), fileName) + @" (" + Convert.ToString(i) + @")" + extension;
                     if (!File.Exists(returnFilePath))
                     {
                         break;

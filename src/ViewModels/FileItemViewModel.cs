@@ -1,3 +1,4 @@
+using Messenger.Commons.Utils;
 using Messenger.Models;
 
 namespace Messenger.ViewModels
@@ -90,6 +91,14 @@ namespace Messenger.ViewModels
                 _fileItem.FileSize = value;
                 OnPropertyChanged("FileSize");
             }
+        }
+
+        /// <summary>
+        /// The size as the file box shows it ("1.5 KB").
+        /// </summary>
+        public string FileSizeText
+        {
+            get { return StringUtils.GetFileSize(_fileItem.FileSize); }
         }
 
         public string Service

@@ -204,9 +204,14 @@ namespace Messenger.ViewModels
         // 대화방 검색에 대한 응답 처리
         public void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // e.Result must be a NetResult. Any other command, or an unsuccessful status, leaves
-            // the list unchanged.
-            NetResult response = (NetResult)e.Result;
+            // A failed search (no NetResult when the request itself failed, or an unsuccessful
+            // status) leaves the list unchanged but still ends the search, so the next can start.
+            NetResult response = e.Result as NetResult;
+            if (response == null)
+            {
+                _fileShareWindow.SearchCompleate();
+                return;
+            }
             Protocol type = response.Command;
 
             switch (type)
@@ -216,6 +221,10 @@ namespace Messenger.ViewModels
                         if (response.Status == NetStatus.SUCCESS)
                         {
                             SearchMakeRoomList((Newtonsoft.Json.Linq.JToken)response.Argument, _searchMsg);
+                        }
+                        else
+                        {
+                            _fileShareWindow.SearchCompleate();
                         }
                     } break;
                 default:

@@ -7,10 +7,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Messenger.ViewModels;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Messenger.Models;
 using Messenger.Properties;
 using Messenger.Resources.Control;
+using WpfAnimatedGif;
 namespace Messenger.Views
 {
     public partial class FileBoxView : UserControl
@@ -66,8 +68,30 @@ namespace Messenger.Views
         }
         #region User Control Events
 
+        /// <summary>
+        /// The file box is read afresh each time it comes into view (its tab is opened, or the main
+        /// screen appears with it open): the files of my chats change while it is hidden.
+        /// </summary>
+        private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool)e.NewValue)
+            {
+                SearchInit();
+                _viewModel.FileBoxInit();
+            }
+        }
+
         private void FileListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // The expired-files toggle row is not a file and cannot be checked (e.g. by Ctrl+A).
+            FolderViewModel folder = e.AddedItems.OfType<FolderViewModel>().FirstOrDefault();
+            if (folder != null)
+            {
+                FileBoxListBox.SelectedItems.Remove(folder);
+                e.Handled = true;
+                return;
+            }
+
             int selectItemsCount = FileBoxListBox.SelectedItems.Count;
             // Any selection swaps the header from the search bar to the checked-count bar, and an
             // empty selection swaps it back.
@@ -154,6 +178,20 @@ namespace Messenger.Views
                 }
                 else
                 {
+                    SearchLoadingBroder.Visibility = Visibility.Visible;
+
+                    if (!ImageAni.HasAnimatedProperties)//gif파일을 한번만 로딩한다.
+                    {
+                        var swiffImage = new System.Windows.Media.Imaging.BitmapImage();
+                        swiffImage.BeginInit();
+                        swiffImage.UriSource = new Uri("pack://application:,,,/Resources/Images/search_loading.gif");
+                        swiffImage.EndInit();
+
+                        ImageBehavior.SetAnimatedSource(ImageAni, swiffImage);
+                    }
+                    ImageBehavior.SetRepeatBehavior(ImageAni, RepeatBehavior.Forever);
+
+                    _bSearchModel = true;
                     _viewModel.FileBoxSearch(_searchText);
                 }
                 e.Handled = true;
@@ -161,8 +199,17 @@ namespace Messenger.Views
         }
 
         //검색 완료
+        /// <summary>
+        /// A list came (or the search failed): the loading overlay stops and the list shows from
+        /// its top.
+        /// </summary>
         public void SearchCompleate()
         {
+            if (FileBoxListBox.Items.Count > 0)
+                FileBoxListBox.ScrollIntoView(FileBoxListBox.Items[0]);
+
+            ImageBehavior.SetRepeatBehavior(ImageAni, new RepeatBehavior(TimeSpan.FromSeconds(0)));
+            SearchLoadingBroder.Visibility = Visibility.Hidden;
         }
 
         // 일반 모드로 돌아오는 경우 - 화면 초기화
@@ -384,10 +431,8 @@ namespace Messenger.Views
             MenuItem menu = sender as MenuItem;
             FileItemViewModel fileItemViewModel = menu.DataContext as FileItemViewModel;
 
-            FileInfo fileInfo = new FileInfo(fileItemViewModel.Path);
-
-            // Sharing needs the file on local disk.
-            if (fileInfo.Exists)
+            // Sharing needs the file on local disk; a file never downloaded has no path.
+            if (!string.IsNullOrEmpty(fileItemViewModel.Path) && new FileInfo(fileItemViewModel.Path).Exists)
             {
                 FileShareWindow popup = new FileShareWindow(_mainWindow, fileItemViewModel);
                 
@@ -403,8 +448,10 @@ namespace Messenger.Views
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // A click on a group header goes to the view model's FolderClick.
+            // A click on the expired-files toggle row goes to the view model's FolderClick; the
+            // row itself is not checked.
             _viewModel.FolderClick();
+            e.Handled = true;
         }
 
         //기본 다운로드 폴더 안의 저장 경로

@@ -44,6 +44,8 @@ namespace Messenger.Views {
             _selectUserList = new List<InvitationUserViewModel>();
             _fileShareWindowModel = new FileShareWindowModel(this);
             DataContext = _fileShareWindowModel;
+            // The room tab lists my rooms as the room list's next reply brings them.
+            _fileShareWindowModel.REQRoomList();
         }
 
         #region Event - Window
