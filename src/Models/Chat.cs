@@ -1757,7 +1757,8 @@ namespace Messenger.Models
                     message.MsgSeq = "N";
                     message.UserSeq = Auth.Instance().UserSeq;
                     message.RoomSeq = _roomSeq;
-                    message.MsgSeq = "";
+                    // No server msgSeq: the view's read positions pass over it.
+                    message.MsgSeq = null;
                     message.SentDate = DateTime.Today.Date.ToString("yyyy-MM-dd");
                     message.SentTime = DateTime.Now.ToString("HH:mm");
 

@@ -147,7 +147,9 @@ namespace Messenger.Models
                 {
                     string message = string.Format("[RestStatus] ResponseStatus : {0}, StatusCode : {1}",
                                                    restResponse.ResponseStatus, restResponse.StatusCode);
-                    SearchError(arg.RoomSeq);
+                    // The file-share window learns of its failure from e.Result.
+                    if (!arg.isFileShare)
+                        SearchError(arg.RoomSeq);
                     throw new System.ApplicationException(message, restResponse.ErrorException);
                 }
 

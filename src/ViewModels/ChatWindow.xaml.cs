@@ -879,10 +879,12 @@ namespace Messenger.ViewModels
                         ReqResNotify(_chat.RoomSeq);
                     }
 
-                    // While a file was passed to the constructor, every read event starts an
-                    // upload of that path.
+                    // A file passed to the constructor is uploaded on the first read, once.
                     if (_fileItemViewModel != null)
+                    {
                         UploadFileTransfer(Networks.Protocol.UPLOAD, _fileItemViewModel.Path);
+                        _fileItemViewModel = null;
+                    }
 
                     if (TotalUserCount > 2)
                     {
@@ -1084,7 +1086,7 @@ namespace Messenger.ViewModels
                 // Messages that are not in the loaded cache are looked up among the image entries
                 // collected from the file search and from loaded messages.
                 msgFile = ImageMsgFileList.Find(imageFile => imageFile.MsgSeq == msgSeq);
-                msgFile.Path = path;
+                msgFile.Path = string.IsNullOrEmpty(path) ? CheckDuplicationFile(Setting.Instance().FileSavePath + "\\" + GetDownloadFileName(msgFile.Name)) : path;
             }
 
             msgFile.BOpen = bOpen;

@@ -46,6 +46,8 @@ namespace Messenger.Views
             _selectUserList = new List<InvitationUserViewModel>();
 
             _invitationWindowModel = new InvitationWindowModel(this, chatUserList);
+            // The members' tags are shown from the start, not only after the first filtering.
+            SetRoomUsers();
 
             searchTextBox.Focus();
             DataContext = _invitationWindowModel;

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using Messenger.Models;
+using Messenger.Networks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Messenger.Tests
+{
+    /// <summary>
+    /// The chat room's model. Most of the chat cannot run under Mono: Transport.Send and
+    /// Transport.OnReceived name Application (so no REQRoomRead, REQRoomWrite or REQRoomAddUser goes
+    /// out and no RESRoomRead, RESRoomWrite, Notify, RESStatus or RESRoomAddUser comes in), Chat.Parser
+    /// reads Application's resources, and ChatWindowModel holds the ChatWindow. What runs is the
+    /// in-room search (Search against the message RPC server, its result handed to the room's Chat)
+    /// and ChatList's routing by room number. Chat's constructor reads two of Application's
+    /// resources (its field initialisers), so the room's Chat is made without it and given what the
+    /// constructor sets up.
+    /// </summary>
+    public class ChatTests
+    {
+        private const string SearchUrl = "https://msgrpc.example/message/msgrpc/Search";
+
+        private static Chat OpenRoom(string roomSeq)
+        {
+            UiThread.Run(() => Transport.Instance());   // Transport's timer belongs to the UI thread
+            Chat chat = (Chat)FormatterServices.GetUninitializedObject(typeof(Chat));
+            typeof(Chat).GetField("_transport", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(chat, Transport.Instance());
+            chat.RoomSeq = roomSeq;
+            chat.ChatMessage = new Dictionary<string, ChatMessage>();
+            chat.SearchMessageDic = new Dictionary<string, ChatMessage>();
+            chat.SearchMsg = new ChatMessage();
+            chat.FirstMsgSeq = "500";
+            ChatList.Instance().DicChat.Remove(roomSeq);
+            ChatList.Instance().Add(roomSeq, chat);
+            return chat;
+        }
+
+        /// <summary>The message RPC server: the search's requests (their params) go to answer.</summary>
+        private static FakeServer Server(List<JObject> requests, Func<JObject, string> answer)
+        {
+            return new FakeServer(request =>
+            {
+                if (request.Url.AbsolutePath == "/wpf/gateway/getinfo_new")
+                    return FakeServer.DomainInfo(request, "");
+                Assert.Equal(SearchUrl, request.Url.GetLeftPart(UriPartial.Path));
+                JObject form = JObject.Parse(request.Form["params"]);
+                lock (requests)
+                    requests.Add(form);
+                return answer(form).Replace('\'', '"');
+            });
+        }
+
+        private static void SignedIn()
+        {
+            Auth.Instance().UserSeq = "1001";
+            Auth.Instance().Authkey = "session-key";
+            Prefix.Instance().InitPrefix();
+            Assert.Equal(NetStatus.NO_ERROR, Wait.For(handler => Prefix.Instance().GetData("company.example", handler)).Status);
+        }
+
+        private static string Hits(int total, params string[] msgSeqs)
+        {
+            return "{'code':'0000','mesg':'ok','total':" + total + ",'result':["
+                + string.Join(",", msgSeqs.Select(msgSeq => "{'roomSeq':'77','msgSeq':'" + msgSeq
+                    + "','message':'lunch at " + msgSeq + "','sent_date':'2026-12-01','sent_time':'12:00','attach_type':'N','file_type':''}"))
+                + "]}";
+        }
+
+        /// <summary>
+        /// ChatWindowModel.SearchMessageGetData: the room, its first message and the text go to the
+        /// search; the hits become the room's, the newest is the one shown and the loaded messages
+        /// make way for the page read around it (that REQRoomRead cannot be sent under Mono).
+        /// </summary>
+        [Fact]
+        public void Room_search_shows_the_newest_hit()
+        {
+            List<JObject> requests = new List<JObject>();
+            using (Server(requests, form => Hits(5, "610", "640")))
+            {
+                SignedIn();
+                Chat chat = OpenRoom("77");
+                chat.ChatMessage.Add("700", new ChatMessage { MsgSeq = "700" });
+
+                Wait.For(handler => Search.Instance().GetData(handler, "lunch", chat.RoomSeq, null, chat.FirstMsgSeq));
+
+                JObject sent = requests.Single();
+                Assert.Equal("1001", (string)sent["userSeq"]);
+                Assert.Equal("session-key", (string)sent["access_token"]);
+                Assert.Equal("77", (string)sent["roomSeq"]);
+                Assert.Equal("500", (string)sent["firstMsgSeq"]);
+                Assert.Equal("lunch", (string)sent["message"]);
+                Assert.Null(sent["msgSeq"]);
+                Assert.Equal(new[] { "610", "640" }, chat.SearchMessageDic.Keys);
+                Assert.Equal("640", chat.SearchMsg.MsgSeq);
+                Assert.Equal(5, chat.TotalSearchMsg);
+                Assert.True(chat.IsSearchRead);
+                Assert.Empty(chat.ChatMessage);
+                ChatList.Instance().DicChat.Remove("77");
+            }
+        }
+
+        /// <summary>
+        /// Search up from the oldest hit held (the up button, Chat.SearchPosMove): the next page of
+        /// hits is asked for from that hit, joins the ones held, and its newest (the nearest older hit)
+        /// is shown; the total stays the first search's.
+        /// </summary>
+        [Fact]
+        public void Search_up_past_the_held_hits_reads_the_next_page()
+        {
+            List<JObject> requests = new List<JObject>();
+            using (Server(requests, form => Hits(9, "520", "580")))
+            {
+                SignedIn();
+                Chat chat = OpenRoom("77");
+                chat.SearchMessageDic.Add("610", new ChatMessage { MsgSeq = "610" });
+                chat.SearchMessageDic.Add("640", new ChatMessage { MsgSeq = "640" });
+                chat.SearchMsg = chat.SearchMessageDic["610"];
+                chat.TotalSearchMsg = 5;
+
+                chat.SearchPosMove(true, "lunch");
+
+                Assert.True(SpinWait.SpinUntil(() => chat.SearchMsg.MsgSeq == "580", TimeSpan.FromSeconds(20)), "no page");
+                JObject sent = requests.Single();
+                Assert.Equal("610", (string)sent["msgSeq"]);
+                Assert.Equal("lunch", (string)sent["message"]);
+                Assert.Equal(new[] { "610", "640", "520", "580" }, chat.SearchMessageDic.Keys);
+                Assert.Equal(5, chat.TotalSearchMsg);
+                Assert.True(chat.IsSearchRead);
+                ChatList.Instance().DicChat.Remove("77");
+            }
+        }
+
+        /// <summary>
+        /// A search without hits tells the chat so (SearchEmptyEvent: "no results"); a refusing server
+        /// and a failed request tell it the search failed (SearchErrorEvent).
+        /// </summary>
+        [Fact]
+        public void Search_without_hits_or_failing_is_told_to_the_chat()
+        {
+            string reply = null;
+            List<JObject> requests = new List<JObject>();
+            using (Server(requests, form =>
+            {
+                if (reply == null)
+                    throw new FakeStatusException(500, "down");
+                return reply;
+            }))
+            {
+                SignedIn();
+                Chat chat = OpenRoom("77");
+                List<string> told = new List<string>();
+                chat.SearchEmptyEvent = (sender, e) => told.Add("empty");
+                chat.SearchErrorEvent = (sender, e) => told.Add("error");
+
+                reply = "{'code':'0000','mesg':'ok','total':0,'result':[]}";
+                Wait.For(handler => Search.Instance().GetData(handler, "lunch", "77", null, "500"));
+                reply = "{'code':'E0001','mesg':'bad token'}";
+                Wait.For(handler => Search.Instance().GetData(handler, "lunch", "77", null, "500"));
+                reply = null;
+                Wait.For(handler => Search.Instance().GetData(handler, "lunch", "77", null, "500"));
+
+                Assert.Equal(new[] { "empty", "error", "error" }, told);
+                Assert.Equal(3, requests.Count);
+                ChatList.Instance().DicChat.Remove("77");
+            }
+        }
+
+        /// <summary>
+        /// RESRoomAddUser for a one-to-one room answers with a new room number (Chat.Parser, which
+        /// Mono cannot run, then clears the messages and reloads under it): the chat is moved to the
+        /// new number, so the new room's replies reach it and the old number finds nothing.
+        /// </summary>
+        [Fact]
+        public void Invitation_into_a_new_room_moves_the_chat_to_its_number()
+        {
+            Chat chat = OpenRoom("77");
+            ChatList.Instance().DicChat.Remove("91");
+
+            ChatList.Instance().FindReplace("77", "91");
+
+            Assert.Same(chat, ChatList.Instance().Find("91"));
+            Assert.Null(ChatList.Instance().Find("77"));
+            ChatList.Instance().DicChat.Remove("91");
+        }
+    }
+}
