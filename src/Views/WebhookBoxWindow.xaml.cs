@@ -50,7 +50,7 @@ namespace Messenger.Views
                 TitleMsg.Text = Application.Current.FindResource("STR_WEBHOOK_MODIFY_TITLE").ToString();
                 InfoText.Text = Application.Current.FindResource("STR_WEBHOOK_SETTING_MODIFY_INFO").ToString();
                 LinkText.Visibility = Visibility.Collapsed;
-                _url = string.Format("https://hooks.zenvoza.com/messenger/chat/{0}", webhookInfoViewModel.Key.ToLower());
+                _url = string.Format("https://hooks.webhook-host.example/messenger/chat/{0}", webhookInfoViewModel.Key.ToLower());
                 NameTextBox.Text = webhookInfoViewModel.Name;
                 WebhookTextBox.IsReadOnly = true;
             }
