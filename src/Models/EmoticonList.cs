@@ -228,18 +228,15 @@ namespace Messenger.Models
                 string data = response.Content;
                 if (args.Method.Contains("CategoryList"))
                 {
-                    // check only flags new or changed categories against the loaded dictionary.
-                    // The server list is applied and written only when no local file exists yet.
-                    // download and update always rebuild and rewrite.
+                    // check first flags new or changed categories against the loaded dictionary
+                    // (the cached file). The list is then built as for download: only it fills
+                    // the categories in use (the settings window lists them) and raises
+                    // NewEmoticonEvent (the side menu's badge); categories that did not change
+                    // download nothing.
                     if (args.Action.Equals("check"))
                     {
                         CheckCategoryUpdate(data);
-
-                        // 로컬에 카테고리 리스트가 없을경우에만 카테고리 리스트를 만든다. 최종 사용자 사용할 카테고리
-                        if (GetLocalEmoticonList().Equals(""))
-                        {
-                            MakeCategoriList(data);
-                        }
+                        MakeCategoriList(data);
                     }
                     else
                     {

@@ -105,6 +105,15 @@ namespace Messenger.ViewModels
             get { return _emoticonCategory.UriPromo; }
             set { _emoticonCategory.UriPromo = value; }
         }
+
+        /// <summary>
+        /// A category the server added or changed since the user last closed the settings window;
+        /// the settings window's download list marks it.
+        /// </summary>
+        public bool IsNew
+        {
+            get { return EmoticonList.Instance().NewCategoryList.Contains(_emoticonCategory.Type); }
+        }
         #endregion
 
     }

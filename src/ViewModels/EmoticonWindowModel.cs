@@ -115,7 +115,7 @@ namespace Messenger.ViewModels
                             // used as is.
                             if (!File.Exists(fileName))
                             {
-                                DownloadItems(type, code);
+                                DownloadItems(returnType, code);
                             }
 
                             // Uri points at the path even before the file exists. The download

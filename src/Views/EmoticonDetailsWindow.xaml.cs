@@ -169,9 +169,7 @@ namespace Messenger.Views
 				Grid.SetRowSpan(DetailsImage, 1);
 
 				_emoticonDetailsWindowModel.ChangeDetails(_emoticonCategoryViewModel.UriDetails);
-				(OnOffPageStack.Children[0] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_ON") as ImageSource;
-				(OnOffPageStack.Children[1] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
-				(OnOffPageStack.Children[2] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
+				ShowPageDot();
 			}else if(_selectPage == 1)
 			{
 				TitleText.Visibility = Visibility.Visible;
@@ -180,9 +178,7 @@ namespace Messenger.Views
 				Grid.SetRowSpan(DetailsImage, 1);
 
 				_emoticonDetailsWindowModel.ChangeDetails(_emoticonCategoryViewModel.UriDetails2);
-				(OnOffPageStack.Children[0] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
-				(OnOffPageStack.Children[1] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_ON") as ImageSource;
-				(OnOffPageStack.Children[2] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
+				ShowPageDot();
 			}else if(_selectPage == 2)
 			{
 				TitleText.Visibility = Visibility.Hidden;
@@ -194,9 +190,7 @@ namespace Messenger.Views
 
 				_emoticonDetailsWindowModel.ChangeDetails(_emoticonCategoryViewModel.UriPromo);
 
-				(OnOffPageStack.Children[0] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
-				(OnOffPageStack.Children[1] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
-				(OnOffPageStack.Children[2] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_ON") as ImageSource;
+				ShowPageDot();
 			}
 		}
 
@@ -206,20 +200,15 @@ namespace Messenger.Views
 			Image img = sender as Image;
 
 			// Both arrows share this handler, and the sender decides the direction. Any other
-			// sender leaves the page as is and only redraws it.
-			if(img.Equals(DetailsImageLeft))
+			// sender leaves the page as is and only redraws it. A page without an image is
+			// passed over; the page stops at 0 and 2 and does not wrap.
+			int step = img.Equals(DetailsImageLeft) ? -1 : img.Equals(DetailsImageRight) ? 1 : 0;
+			for (int page = _selectPage + step; step != 0 && page >= 0 && page <= 2; page += step)
 			{
-				// The page stops at 0 and does not wrap to the last one.
-				if(_selectPage > 0)
+				if (!string.IsNullOrEmpty(page == 0 ? _emoticonCategoryViewModel.UriDetails : page == 1 ? _emoticonCategoryViewModel.UriDetails2 : _emoticonCategoryViewModel.UriPromo))
 				{
-					_selectPage--;
-				}
-			}else if(img.Equals(DetailsImageRight))
-			{
-				// The page stops at 2 and does not wrap to the first one.
-				if(_selectPage < 2)
-				{
-					_selectPage++;
+					_selectPage = page;
+					break;
 				}
 			}
 
@@ -231,9 +220,7 @@ namespace Messenger.Views
 				Grid.SetRowSpan(DetailsImage, 1);
 
 				_emoticonDetailsWindowModel.ChangeDetails(_emoticonCategoryViewModel.UriDetails);
-				(OnOffPageStack.Children[0] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_ON") as ImageSource;
-				(OnOffPageStack.Children[1] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
-				(OnOffPageStack.Children[2] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
+				ShowPageDot();
 			}
 			else if (_selectPage == 1)
 			{
@@ -243,9 +230,7 @@ namespace Messenger.Views
 				Grid.SetRowSpan(DetailsImage, 1);
 
 				_emoticonDetailsWindowModel.ChangeDetails(_emoticonCategoryViewModel.UriDetails2);
-				(OnOffPageStack.Children[0] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
-				(OnOffPageStack.Children[1] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_ON") as ImageSource;
-				(OnOffPageStack.Children[2] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
+				ShowPageDot();
 			}
 			else if (_selectPage == 2)
 			{
@@ -256,9 +241,20 @@ namespace Messenger.Views
 
 				_emoticonDetailsWindowModel.ChangeDetails(_emoticonCategoryViewModel.UriPromo);
 
-				(OnOffPageStack.Children[0] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
-				(OnOffPageStack.Children[1] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
-				(OnOffPageStack.Children[2] as Image).Source = Application.Current.FindResource("IMAGE_EMOTICON_PAGE_ON") as ImageSource;
+				ShowPageDot();
+			}
+		}
+
+		/// <summary>
+		/// Lights the dot of the page shown. A dot's page is told by its name, since a pack without
+		/// a second detail image or a promo image has fewer dots.
+		/// </summary>
+		private void ShowPageDot()
+		{
+			string shown = _selectPage == 0 ? "DetailsPage1" : _selectPage == 1 ? "DetailsPage2" : "DetailsPagePromo";
+			foreach (Image dot in OnOffPageStack.Children)
+			{
+				dot.Source = Application.Current.FindResource(dot.Name.Equals(shown) ? "IMAGE_EMOTICON_PAGE_ON" : "IMAGE_EMOTICON_PAGE_OFF") as ImageSource;
 			}
 		}
 
