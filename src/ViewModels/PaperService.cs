@@ -148,10 +148,11 @@ namespace Messenger.ViewModels
                 // Numbers are comma-joined, so {"12","15"} gives memo_nos=12,15.
                 postData.Append("memo_nos=" + string.Join(",", paperNoArray) + "&");
                 postData.Append("key_type=v2&");
-                postData.Append("user_id=" + wpfId + "&");
-                postData.Append("auth_key=" + wpfKey + "&");
-                postData.Append("domain=" + wpfDomain + "&");
-                postData.Append("group=" + group + "&");
+                // The Base64 values are escaped: a form decoder reads a bare '+' as a space.
+                postData.Append("user_id=" + Uri.EscapeDataString(wpfId) + "&");
+                postData.Append("auth_key=" + Uri.EscapeDataString(wpfKey) + "&");
+                postData.Append("domain=" + Uri.EscapeDataString(wpfDomain) + "&");
+                postData.Append("group=" + Uri.EscapeDataString(group) + "&");
                 postData.Append("key=" + key);
 
                 //DELETE 요청을 위한 접속방식, 컨텐츠 타입, 데이터 설정
@@ -478,10 +479,11 @@ namespace Messenger.ViewModels
             StringBuilder postData = new StringBuilder();
             postData.Append("upload_serial=" + uploadSerial + "&");
             postData.Append("key_type=v2&");
-            postData.Append("user_id=" + wpfId + "&");
-            postData.Append("auth_key=" + wpfKey + "&");
-            postData.Append("domain=" + wpfDomain + "&");
-            postData.Append("group=" + group + "&");
+            // The Base64 values are escaped: a form decoder reads a bare '+' as a space.
+            postData.Append("user_id=" + Uri.EscapeDataString(wpfId) + "&");
+            postData.Append("auth_key=" + Uri.EscapeDataString(wpfKey) + "&");
+            postData.Append("domain=" + Uri.EscapeDataString(wpfDomain) + "&");
+            postData.Append("group=" + Uri.EscapeDataString(group) + "&");
             postData.Append("key=" + key);
 
             //DELETE 요청을 위한 접속방식, 컨텐츠 타입, 데이터 설정
@@ -855,10 +857,11 @@ namespace Messenger.ViewModels
                 StringBuilder postData = new StringBuilder();
                 postData.Append("backup_info_no=" + backupInfoNumber + "&");
                 postData.Append("key_type=v2&");
-                postData.Append("user_id=" + wpfId + "&");
-                postData.Append("auth_key=" + wpfKey + "&");
-                postData.Append("domain=" + wpfDomain + "&");
-                postData.Append("group=" + group + "&");
+                // The Base64 values are escaped: a form decoder reads a bare '+' as a space.
+                postData.Append("user_id=" + Uri.EscapeDataString(wpfId) + "&");
+                postData.Append("auth_key=" + Uri.EscapeDataString(wpfKey) + "&");
+                postData.Append("domain=" + Uri.EscapeDataString(wpfDomain) + "&");
+                postData.Append("group=" + Uri.EscapeDataString(group) + "&");
                 postData.Append("key=" + key);
 
                 //DELETE 요청을 위한 접속방식, 컨텐츠 타입, 데이터 설정

@@ -752,6 +752,7 @@ namespace Messenger.ViewModels
                             NewPaperCount = 0;
                             PerPage = 1;
                             CurrentPick = 1;
+                            FillPages();
                             return;
                         }
                         else
@@ -759,6 +760,7 @@ namespace Messenger.ViewModels
                             AllPaperCount = result.TotalCount;
                             NewPaperCount = result.NewCount;
                             PerPage = pageSize;
+                            FillPages();
 
                             if (AllCheckboxSelected())
                             {
@@ -787,6 +789,23 @@ namespace Messenger.ViewModels
                     },
                     TaskScheduler.FromCurrentSynchronizationContext());
 
+        }
+
+        /// <summary>
+        /// Pages gets the numbers of the block of ten pages that holds CurrentPick (1-10, 11-20,
+        /// ...), up to the last page that AllPaperCount gives at PerPage rows a page. With 35 notes
+        /// at 10 a page on page 2 that is 1 to 4; an empty list gives page 1 alone.
+        /// </summary>
+        private void FillPages()
+        {
+            int lastPage = Math.Max(1, (AllPaperCount + PerPage - 1) / PerPage);
+            int firstPage = (CurrentPick - 1) / 10 * 10 + 1;
+
+            Pages.Clear();
+            for (int page = firstPage; page <= lastPage && page < firstPage + 10; page++)
+            {
+                Pages.Add(page.ToString());
+            }
         }
 
         /// <summary>
@@ -2044,9 +2063,10 @@ namespace Messenger.ViewModels
                 return;
             }
 
+            // Alarms arrive on the socket's thread, and ReLoadPapers must start on the UI thread.
             if (this.PaperType == PaperType.Receive || this.PaperType == PaperType.All)
             {
-                ReloadCurrentPage();
+                DispatcherHelper.CheckBeginInvokeOnUI(ReloadCurrentPage);
             }
         }
 

@@ -208,10 +208,11 @@ namespace Messenger.ViewModels
                     IsImportant = !IsImportant;
                     if(_paperWindowViewmodel != null)
                     {
-                        // First assumes the list window still holds this paper and throws
-                        // otherwise. The list row is updated so both windows show the same mark.
-                        var targetPaper = _paperWindowViewmodel.Papers.First(x => x.No == _paper.No);
-                        targetPaper.IsImportant = IsImportant;
+                        // The list row is updated so both windows show the same mark, while the
+                        // list still shows this paper (another page may be showing by now).
+                        var targetPaper = _paperWindowViewmodel.Papers.FirstOrDefault(x => x.No == _paper.No);
+                        if (targetPaper != null)
+                            targetPaper.IsImportant = IsImportant;
                     }
                     OnPropertyChanged("IsImportant");
                 }));

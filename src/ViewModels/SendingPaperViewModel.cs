@@ -150,6 +150,10 @@ namespace Messenger.ViewModels
                 AttachedFiles.Clear();
 
                 _uploadSerial = null;
+                // The restored draft asks for a new serial and uploads its files again.
+                attachingFiles.Clear();
+                _fileAttachNumberByFileName.Clear();
+                fileCollectFirstTick = true;
                 MainWindow mainWindow = System.Windows.Application.Current.MainWindow as MainWindow;
                 mainWindow.SaveLastSendingPaper(this);
             }

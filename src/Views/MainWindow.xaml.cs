@@ -522,10 +522,61 @@ namespace Messenger.Views
 
         #region menus, web pages, papers and profile
 
-        public void CallReadPaper(string paperNo, string group, bool isSend, bool isPopup) { throw new NotImplementedException(); }
-        public void CallSendPaper(string userSeq, string msgNo, string msgType, string group) { throw new NotImplementedException(); }
-        public void SaveLastSendingPaper(SendingPaperViewModel sendingPaperViewModel) { throw new NotImplementedException(); }
-        public void ReleaseLastSendingPaper() { throw new NotImplementedException(); }
+        /// <summary>
+        /// Opens one paper. Asked by the web paper box's page (isPopup, JSCallbacks.CB_ReadMsg), it
+        /// opens in a web read window like that box; from a paper alarm or its popup it opens in a
+        /// ReadPaperWindow, which loads the paper when it is first activated, or brings the one
+        /// already showing that paper to the front.
+        /// </summary>
+        public void CallReadPaper(string paperNo, string group, bool isSend, bool isPopup)
+        {
+            if (isPopup)
+            {
+                // The web window shows itself once the page (or its 5 s fallback) gives its size.
+                WebBrowserWindow webReadPaper = new WebBrowserWindow(this, "ReadMsg");
+                webReadPaper.CallReadPaper(paperNo, group);
+                return;
+            }
+
+            ReadPaperWindow readPaperWindow = GlobalFunc.FindWindows<ReadPaperWindow>().FirstOrDefault(x => x.PaperNo == paperNo);
+            if (readPaperWindow == null)
+            {
+                readPaperWindow = new ReadPaperWindow(new Paper(paperNo));
+            }
+
+            readPaperWindow.WindowState = WindowState.Normal;
+            readPaperWindow.Show();
+            readPaperWindow.Activate();
+        }
+
+        /// <summary>
+        /// Reply or forward asked by the web paper box's page (JSCallbacks.CB_SendMsg): the web
+        /// writing window, which shows itself once sized.
+        /// </summary>
+        public void CallSendPaper(string userSeq, string msgNo, string msgType, string group)
+        {
+            WebBrowserWindow webSendPaper = new WebBrowserWindow(this, "SendMsg");
+            webSendPaper.CallSendPaper(userSeq, msgNo, msgType, group);
+        }
+
+        /// <summary>
+        /// Keeps an unsent note (SendingPaper closed with Esc) to be offered back by the next
+        /// "write" of the paper box or a reply to the same paper.
+        /// </summary>
+        public void SaveLastSendingPaper(SendingPaperViewModel sendingPaperViewModel)
+        {
+            _lastSendingPaperViewModel = sendingPaperViewModel;
+            ExistLastSendingPaper = true;
+        }
+
+        /// <summary>
+        /// Drops the kept note (sent, cancelled, or declined at the offer).
+        /// </summary>
+        public void ReleaseLastSendingPaper()
+        {
+            _lastSendingPaperViewModel = null;
+            ExistLastSendingPaper = false;
+        }
 
         #endregion
 
@@ -656,7 +707,7 @@ namespace Messenger.Views
 
         /// <summary>
         /// old: the web paper box (the side menu asks IsPaper first and brings an open one forward
-        /// with GetPaper). Otherwise the paper box window (issue 11).
+        /// with GetPaper). Otherwise the paper box window, opened or brought to the front.
         /// </summary>
         public void CallTotalPaperBox(bool old)
         {
@@ -666,7 +717,18 @@ namespace Messenger.Views
                 return;
             }
 
-            // issue 11: the paper box window.
+            PaperWindow paperWindow = GlobalFunc.FindWindow<PaperWindow>();
+            if (paperWindow == null)
+            {
+                paperWindow = new PaperWindow();
+            }
+
+            paperWindow.Show();
+            if (paperWindow.WindowState == WindowState.Minimized)
+            {
+                paperWindow.WindowState = WindowState.Normal;
+            }
+            paperWindow.Activate();
         }
 
         public bool IsPaper(string key)

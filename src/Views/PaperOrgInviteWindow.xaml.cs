@@ -19,10 +19,16 @@ namespace Messenger.Views
         {
             InitializeComponent();
             this.TreeView.SendingPaperViewModel = sendingPaperViewModel;
-            this.DataContext = this;
 
+            // Set before the DataContext, whose bindings read the geometry once.
             WindowSettings = new WindowSettings("PaperOrgInviteWindow", sendingPaperViewModel.WindowSettings,
                 WindowSettingsDockLocation.Right, 350, 488);
+            this.DataContext = this;
+        }
+
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
     }
 }

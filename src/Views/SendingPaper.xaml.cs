@@ -1,8 +1,13 @@
 using Messenger.Commons;
+using Messenger.Commons.Enums;
 using Messenger.Models;
 using Messenger.ViewModels;
+using Microsoft.Win32;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -94,6 +99,114 @@ namespace Messenger.Views
         private void PaperBaseWindow_PreviewDragOver(object sender, DragEventArgs e)
         {
             e.Effects = DragDropEffects.All;
+            // People and files are taken over the text boxes too, which would refuse them.
+            if (e.Data.GetDataPresent(typeof(HashSet<TreeViewItemViewModel>)) || e.Data.GetDataPresent(DataFormats.FileDrop))
+            {
+                e.Handled = true;
+            }
+        }
+
+        private SendingPaperViewModel ViewModel
+        {
+            get { return (SendingPaperViewModel)DataContext; }
+        }
+
+        /// <summary>
+        /// People dragged from the receiver picker go to the view model; files dragged from the
+        /// desktop or a folder are attached.
+        /// </summary>
+        private void PaperBaseWindow_PreviewDrop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(typeof(HashSet<TreeViewItemViewModel>)))
+            {
+                ViewModel.DropEventCommand.Execute(e);
+                e.Handled = true;
+            }
+            else if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            {
+                AttachFiles((string[])e.Data.GetData(DataFormats.FileDrop));
+                e.Handled = true;
+            }
+        }
+
+        #region 첨부 파일
+
+        private void AddFileButton_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog dialog = new OpenFileDialog { Multiselect = true };
+            if (dialog.ShowDialog(this) == true)
+            {
+                AttachFiles(dialog.FileNames);
+            }
+        }
+
+        /// <summary>
+        /// Adds the files to the list, leaving out folders and names already in it, and hands the
+        /// whole list to the view model, which uploads the new ones. Nothing changes while an
+        /// upload runs.
+        /// </summary>
+        private void AttachFiles(string[] paths)
+        {
+            SendingPaperViewModel viewModel = ViewModel;
+            if (viewModel.IsUploadPopupOpen)
+            {
+                return;
+            }
+
+            bool added = false;
+            foreach (string path in paths)
+            {
+                string fileName = Path.GetFileName(path);
+                if (!File.Exists(path) || viewModel.AttachedFiles.Any(x => x.FileName == fileName))
+                {
+                    continue;
+                }
+
+                viewModel.AttachedFiles.Add(new AttachedFile
+                {
+                    FileName = fileName,
+                    FullName = path,
+                    IsLocalFile = true,
+                    FileSize = new FileInfo(path).Length
+                });
+                added = true;
+            }
+
+            if (added)
+            {
+                viewModel.FileCollectedCommand.Execute(new FileCollectedArg
+                {
+                    Files = viewModel.AttachedFiles.ToList(),
+                    FileCollectedArgType = FileCollectedArgType.Added
+                });
+            }
+        }
+
+        /// <summary>
+        /// Only added files have the button; the view model cancels the removed one's upload.
+        /// </summary>
+        private void RemoveFileButton_Click(object sender, RoutedEventArgs e)
+        {
+            SendingPaperViewModel viewModel = ViewModel;
+            if (viewModel.IsUploadPopupOpen)
+            {
+                return;
+            }
+
+            viewModel.AttachedFiles.Remove((AttachedFile)((FrameworkElement)sender).DataContext);
+            viewModel.FileCollectedCommand.Execute(new FileCollectedArg
+            {
+                Files = viewModel.AttachedFiles.ToList(),
+                FileCollectedArgType = FileCollectedArgType.Deleted
+            });
+        }
+
+        #endregion
+
+        private void RemoveReceiverButton_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.SelectedItemList.Remove(((FrameworkElement)sender).DataContext);
+            ViewModel.ItemCollectedCommand.Execute(null);
         }
 
         #region 수신자 정보 보기(info) 패널
