@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Messenger.Commons
 {
     /// <summary>
-    /// Keeps two stacks of mementos. Undo moves the top memento to the redo stack, and redo moves
-    /// it back.
+    /// Keeps two stacks of mementos. Undo takes the top of the undo stack and keeps the current
+    /// state on the redo stack; redo does the reverse.
     /// </summary>
     class Caretaker
     {
@@ -12,26 +12,26 @@ namespace Messenger.Commons
         private Stack<InkCanvasMemento> RedoStack = new Stack<InkCanvasMemento>();
 
         /// <summary>
-        /// Returns null when the undo stack is empty. Otherwise it returns the memento it just
-        /// moved onto the redo stack.
+        /// Returns null, and keeps nothing, when the undo stack is empty. Otherwise it returns the
+        /// state to go back to and keeps current for a redo.
         /// </summary>
-        public InkCanvasMemento getUndoMemento()
+        public InkCanvasMemento getUndoMemento(InkCanvasMemento current)
         {
             if (UndoStack.Count >= 1)
             {
                 InkCanvasMemento lastMemento = UndoStack.Pop();
-                RedoStack.Push(lastMemento);
+                RedoStack.Push(current);
                 return lastMemento;
             }
             return null;
         }
 
-        public InkCanvasMemento getRedoMemento()
+        public InkCanvasMemento getRedoMemento(InkCanvasMemento current)
         {
             if (RedoStack.Count != 0)
             {
                 InkCanvasMemento lastMemento = RedoStack.Pop();
-                UndoStack.Push(lastMemento);
+                UndoStack.Push(current);
                 return lastMemento;
             }
             return null;
@@ -77,15 +77,21 @@ namespace Messenger.Commons
     {
         private Caretaker _Caretaker = new Caretaker();
 
-        public InkCanvasMemento Undo()
+        /// <summary>
+        /// current: the state being left, which a redo brings back.
+        /// </summary>
+        public InkCanvasMemento Undo(InkCanvasMemento current)
         {
-            InkCanvasMemento lastMemnto = _Caretaker.getUndoMemento();
+            InkCanvasMemento lastMemnto = _Caretaker.getUndoMemento(current);
             return lastMemnto;
         }
 
-        public InkCanvasMemento Redo()
+        /// <summary>
+        /// current: the state being left, which an undo brings back.
+        /// </summary>
+        public InkCanvasMemento Redo(InkCanvasMemento current)
         {
-            InkCanvasMemento lastMemnto = _Caretaker.getRedoMemento();
+            InkCanvasMemento lastMemnto = _Caretaker.getRedoMemento(current);
             return lastMemnto;
         }
 

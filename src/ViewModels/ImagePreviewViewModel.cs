@@ -220,18 +220,19 @@ namespace Messenger.ViewModels
         /// Undo 작업 적용 함수
         /// </summary>
         /// <returns> Undo 수행한 정보 리턴 </returns>
-        public InkCanvasMemento Undo()
+        public InkCanvasMemento Undo(InkCanvas inkCanvas)
         {
-            return undoRedo.Undo();
+            // The board as it is now is what a redo brings back.
+            return undoRedo.Undo(InkCanvasMemento.Create(inkCanvas));
         }
 
         /// <summary>
         /// Redo 작업 적용 함수
         /// </summary>
         /// <returns> Redo 수행한 정보 리턴 </returns>
-        public InkCanvasMemento Redo()
+        public InkCanvasMemento Redo(InkCanvas inkCanvas)
         {
-            return undoRedo.Redo();
+            return undoRedo.Redo(InkCanvasMemento.Create(inkCanvas));
         }
     }
 }

@@ -27,6 +27,8 @@ namespace Messenger.Views
 
             this.previewWindow = previewWindow;
             this.ShowInTaskbar = false;
+            // The swatch shows the pen's colour until another is picked.
+            this.pallets.SelectedHexCode = previewWindow._viewModel.DrawingAttributes.Color.ToString();
         }
 
         public DrawboardMenuWindow.DrawboardMenu CurrentMenu { get; private set; }

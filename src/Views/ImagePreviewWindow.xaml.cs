@@ -84,6 +84,7 @@ namespace Messenger.Views
             InitializeComponent();
             InitWindowResizedTimer();
             _isScreenShotMode = mode;
+            LoadPos();
             _chatWindow = chatWindow;
             _viewModel = new ImagePreviewViewModel(this, _chatWindow.RoomSeq, msgSeq);
             if (_isScreenShotMode)
@@ -295,6 +296,30 @@ namespace Messenger.Views
 
                 HwndSource.FromHwnd(window).RemoveHook(hook);
                 Setting.Instance().ImagePreviewState = Setting.Instance().SaveRegistry("SETTINGS", "ImagePreviewState", "Maximized") as String;
+            }
+        }
+
+        /// <summary>
+        /// The place kept by SetPos, and for room pictures the size; "default" keeps the XAML size
+        /// and the centre of the screen.
+        /// </summary>
+        private void LoadPos()
+        {
+            double value;
+            if (!_isScreenShotMode)
+            {
+                if (double.TryParse(Setting.Instance().ImagePreviewWidth, out value))
+                    Width = value;
+                if (double.TryParse(Setting.Instance().ImagePreviewHeight, out value))
+                    Height = value;
+            }
+
+            double top;
+            if (double.TryParse(Setting.Instance().ImagePreviewLeft, out value) && double.TryParse(Setting.Instance().ImagePreviewTop, out top))
+            {
+                WindowStartupLocation = WindowStartupLocation.Manual;
+                Left = value;
+                Top = top;
             }
         }
 
@@ -665,26 +690,27 @@ namespace Messenger.Views
         #region 그림판
         public void RedoInkcanvas()
         {
-            var memento = _viewModel.Redo();
+            var memento = _viewModel.Redo(inkcanvas);
             RefreshInkcanvas(memento);
         }
 
         public void UndoInkcanvas()
         {
-            var memento = _viewModel.Undo();
+            var memento = _viewModel.Undo(inkcanvas);
             RefreshInkcanvas(memento);
         }
 
         /// <summary>
-        /// Children are always cleared. With a null memento, strokes are left as they are.
+        /// A null memento (nothing to undo or redo) leaves the board as it is.
         /// </summary>
         private void RefreshInkcanvas(InkCanvasMemento memento)
         {
-            inkcanvas.Children.Clear();
             if (memento == null)
             {
                 return;
             }
+
+            inkcanvas.Children.Clear();
 
             foreach (var child in memento.ContainerState)
             {
@@ -1316,8 +1342,12 @@ namespace Messenger.Views
             inkcanvas.Visibility = Visibility.Collapsed;
         }
 
+        /// <summary>
+        /// Clearing the board is one undo step.
+        /// </summary>
         public void RemoveAllStrokes()
         {
+            _viewModel.SetStateForUndoRedo(inkcanvas);
             inkcanvas?.Strokes?.Clear();
             inkcanvas?.Children?.Clear();
         }

@@ -234,7 +234,8 @@ namespace Messenger.Resources.Control
 
         /// <summary>
         /// Plain field, not a dependency property. It is overwritten on every mouse-up in the list,
-        /// and is null when nothing is selected.
+        /// and is null when nothing is selected. A colour set here (also by its owner, for the
+        /// colour in use) fills the swatch.
         /// </summary>
         public string SelectedHexCode {
             get {
@@ -243,6 +244,13 @@ namespace Messenger.Resources.Control
             set {
 
                 _selectedHexCode = value;
+                if (!string.IsNullOrWhiteSpace(value))
+                {
+                    // An entry that is not a valid colour makes ConvertFromString throw here.
+                    SolidColorBrush brush = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(value));
+                    this.outerEllipse.Fill = brush;
+                    this.outerEllipse.Stroke = brush;
+                }
             }
         }
 
@@ -328,9 +336,6 @@ namespace Messenger.Resources.Control
             {
                 return;
             }
-            // An entry that is not a valid colour makes ConvertFromString throw here.
-            this.outerEllipse.Fill = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(SelectedHexCode));
-            this.outerEllipse.Stroke = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(SelectedHexCode));
             // The popup closes before Click is raised, so handlers see it closed.
             IsPopup = false;
             this.RaiseEvent(new RoutedEventArgs(ClickEvent, this));
