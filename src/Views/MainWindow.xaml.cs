@@ -342,7 +342,23 @@ namespace Messenger.Views
             _taskBarSlots.Remove(slot);
         }
 
-        public void CallBuddyTaskBar(OrgFavoritesArgs args, string type) { throw new NotImplementedException(); }
+        /// <summary>
+        /// A popup for a buddy request that came in ("ReceiveBuddy") or for my request that was
+        /// accepted ("AcceptBuddy"). The replies arrive on the websocket thread.
+        /// </summary>
+        public void CallBuddyTaskBar(OrgFavoritesArgs args, string type)
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                string message = type.Equals("AcceptBuddy")
+                    ? string.Format(FindResource("STR_FAVORITES_ACCEPTMESSAGE") as string, args.Name)
+                    : args.Name + " " + FindResource("STR_FAVORITES_ALARMMESSAGE");
+                TaskBarWindow taskBarWindow = new TaskBarWindow(this, type, TakeTaskBarSlot(), message);
+                taskBarWindow.SetBuddyInfo(args.Name, args.GroupNo, args.UserNo);
+                taskBarWindow.Show();
+            });
+        }
+
 
         /// <summary>
         /// The popup of an office or mail alarm (or a paper notice) in the lowest free slot; its
@@ -405,7 +421,17 @@ namespace Messenger.Views
             RoomListTabItem.IsChecked = true;
         }
 
-        public void AddBuddyTaskBarClick() { throw new NotImplementedException(); }
+        /// <summary>
+        /// A click on a buddy request popup: the main window comes forward on the organization
+        /// tab with the pending requests open.
+        /// </summary>
+        public void AddBuddyTaskBarClick()
+        {
+            ShowMainWindow();
+            OrganizationTabItem.IsChecked = true;
+            _organizationView.OpenAddBuddyFolder();
+        }
+
 
         /// <summary>
         /// The tray icon shows the user's status; a mobile or unknown status shows as offline.

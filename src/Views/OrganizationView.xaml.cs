@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Messenger.ViewModels;
 using Messenger.Models;
 using Messenger.Commons.Utils;
@@ -100,8 +101,10 @@ namespace Messenger.Views
             GroupViewModel allMyListGroup = _organizationViewModel.GetAllMyListGroup();
             allMyListGroup.Name = this.FindResource("STR_ORGANIZTION_MENU_MYLIST").ToString();
 
+            // The organization-group root exists only while the user belongs to a group.
             GroupViewModel rootGroup = _organizationViewModel.GetRootGroup();
-            rootGroup.Name = this.FindResource("STR_ORGANIZTION_MENU_GROUP").ToString();
+            if (rootGroup != null)
+                rootGroup.Name = this.FindResource("STR_ORGANIZTION_MENU_GROUP").ToString();
         }
 
         /// <summary>
@@ -456,12 +459,16 @@ namespace Messenger.Views
 
 
         /// <summary>
-        /// Dropped unless the add-buddy window is open and visible.
+        /// Dropped unless the add-buddy window is open and visible. The reply comes on the
+        /// websocket thread, and the window is asked on the UI thread.
         /// </summary>
         public void InsertFindUser(OrgFavoritesArgs args)
         {
-            if (_addBuddyWindow != null && _addBuddyWindow.IsVisible)
-                _addBuddyWindow.InsertFindUser(args);
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                if (_addBuddyWindow != null && _addBuddyWindow.IsVisible)
+                    _addBuddyWindow.InsertFindUser(args);
+            }, DispatcherPriority.Normal);
         }
 
         /// <summary>
@@ -2094,6 +2101,16 @@ namespace Messenger.Views
                 panel.Tag = "close";
             }
         }
+        /// <summary>
+        /// Opens the pending buddy request list, as a click on its folder does (buddy request
+        /// popup).
+        /// </summary>
+        public void OpenAddBuddyFolder()
+        {
+            if (AddFriendFolder.Tag.Equals("close"))
+                AddFriendFolder_MouseLeftButtonDown(AddFriendFolder, null);
+        }
+
         /// <summary>
         /// The clicked glyph's DataContext is the request entry shown by that ListBox row.
         /// </summary>
