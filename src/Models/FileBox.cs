@@ -249,12 +249,11 @@ namespace Messenger.Models
                 {
                     MsgFileTransfer msgFileTransfer = new MsgFileTransfer();
                     msgFileTransfer.BCompleate = false;
-                    if (!_msgFileTransferList.ContainsKey(msgFile.MsgSeq))
+                    // Checked files are queued together: the look-up must not run while another thread adds.
+                    lock (transferLock)
                     {
-                        lock (transferLock)
-                        {
+                        if (!_msgFileTransferList.ContainsKey(msgFile.MsgSeq))
                             _msgFileTransferList.Add(msgFile.MsgSeq, msgFileTransfer);
-                        }
                     }
                     msgFileTransfer.DownloadFileTransfer(FileTransCallback, msgFile, "");
                 }
