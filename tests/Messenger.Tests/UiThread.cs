@@ -4,6 +4,13 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using Xunit;
 
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Not in net48; the compiler needs only its name.</summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace Messenger.Tests
 {
     /// <summary>
@@ -17,6 +24,16 @@ namespace Messenger.Tests
         static UiThread()
         {
             new Thread(() => { foreach (Action action in Work.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Runs when the test assembly loads, before any test: many singletons make the Transport on
+        /// first use, and its timer must belong to this thread whichever test comes first.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void MakeTransport()
+        {
+            Run(() => Networks.Transport.Instance());
         }
 
         public static void Run(Action body)
