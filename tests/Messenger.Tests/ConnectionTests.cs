@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Threading;
 using Messenger.Commons.Utils;
 using Messenger.Models;
 using Messenger.Networks;
@@ -137,18 +138,24 @@ namespace Messenger.Tests
                         GlobalFunc.IsLoginComplete = false;
                         Zookeeper.Instance().GetData(connect);
 
-                        Assert.True(DispatcherPump.Until(() => drops == 1, TimeSpan.FromSeconds(10)), "no drop");
-                        Assert.True(transport._reconnectTimer.IsEnabled);
+                        // The drop is announced before Reconnect arms the timer, so the wait is for the timer.
+                        Assert.True(DispatcherPump.Until(() => transport._reconnectTimer.IsEnabled, TimeSpan.FromSeconds(10)), "no reconnect armed");
+                        Assert.Equal(1, drops);
+                        Assert.Same(Dispatcher.CurrentDispatcher, transport._reconnectTimer.Dispatcher);
                         Assert.InRange(transport._reconnectTimer.Interval, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(180));
-                        // The first wait is 10–180 s at random: shortened so the test stays bounded.
-                        transport._reconnectTimer.Interval = TimeSpan.FromSeconds(1);
+                        // The first wait is 10–180 s at random: shortened so the test stays bounded (the
+                        // timer repeats until the open, so not below what a lookup and a handshake take).
+                        transport._reconnectTimer.Interval = TimeSpan.FromSeconds(2);
 
                         Assert.True(DispatcherPump.Until(() => GlobalFunc.IsLoginComplete, TimeSpan.FromSeconds(10)), "not reconnected");
+                        // OnOpened marks the sign-in complete before it stops the timer, and the server
+                        // counts a handshake after answering it.
+                        DispatcherPump.Until(() => !transport._reconnectTimer.IsEnabled && socket.Connections == 1, TimeSpan.FromSeconds(5));
+                        Assert.False(transport._reconnectTimer.IsEnabled);
+                        Assert.Equal(1, socket.Connections);
                         Assert.Equal(1, drops);
                         Assert.Equal(1, reconnects);
                         Assert.Equal(2, lookups);
-                        Assert.Equal(1, socket.Connections);
-                        Assert.False(transport._reconnectTimer.IsEnabled);
                         LogOut(socket);
                     }
                     finally

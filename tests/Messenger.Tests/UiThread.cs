@@ -2,20 +2,32 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using Messenger.Networks;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
-namespace System.Runtime.CompilerServices
-{
-    /// <summary>Not in net48; the compiler needs only its name.</summary>
-    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
-    internal sealed class ModuleInitializerAttribute : Attribute { }
-}
+[assembly: TestFramework("Messenger.Tests.UiThreadFramework", "Messenger.Tests")]
 
 namespace Messenger.Tests
 {
     /// <summary>
+    /// xunit's own framework, which first makes the Transport on UiThread, before any test runs. Office,
+    /// ChatRoomList, OrgFavoritesList and Chat make it when first used; from a test's own thread (a pool
+    /// thread) its timer would tick on a dispatcher that nothing pumps, and a drop would never reconnect.
+    /// </summary>
+    public sealed class UiThreadFramework : XunitTestFramework
+    {
+        public UiThreadFramework(IMessageSink messageSink) : base(messageSink)
+        {
+            UiThread.Run(() => Transport.Instance());
+        }
+    }
+
+    /// <summary>
     /// The tests' one UI thread. Transport's reconnect timer is a DispatcherTimer bound to the thread that
-    /// first made the Transport, so every test that touches Transport runs its body here and pumps here.
+    /// made the Transport (this one, see UiThreadFramework), so every test that touches Transport runs its
+    /// body here and pumps here.
     /// </summary>
     public static class UiThread
     {
@@ -24,16 +36,6 @@ namespace Messenger.Tests
         static UiThread()
         {
             new Thread(() => { foreach (Action action in Work.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
-        }
-
-        /// <summary>
-        /// Runs when the test assembly loads, before any test: many singletons make the Transport on
-        /// first use, and its timer must belong to this thread whichever test comes first.
-        /// </summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void MakeTransport()
-        {
-            Run(() => Networks.Transport.Instance());
         }
 
         public static void Run(Action body)
