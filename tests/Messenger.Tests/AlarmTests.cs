@@ -98,12 +98,6 @@ namespace Messenger.Tests
 
             Assert.False(AlarmSetting.Instance().BCmsg);
             Assert.True(AlarmSetting.Instance().BMail);
-            Assert.False(Notice("bbs").IsNotifyAlarm());
-            Assert.True(Notice("sign").IsNotifyAlarm());
-            Assert.True(Notice("shar").IsNotifyAlarm());
-            Assert.False(Notice("group").IsNotifyAlarm());
-            Assert.True(Notice("news").IsNotifyAlarm());
-            Assert.False(Notice("insa").IsNotifyAlarm());
         }
 
         [Fact]

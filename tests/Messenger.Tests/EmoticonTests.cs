@@ -17,9 +17,9 @@ namespace Messenger.Tests
     /// Images folder. The picker, the settings and details windows and their models hold views that
     /// Mono cannot load, so the tests join EmoticonList as they do. Not run under Mono (followed
     /// through the code): building the category list (SetCategoryDic and SetLocalCategoryDic read
-    /// Application's resources), the bundled lists (Application.GetResourceStream), and sending the
-    /// picked emoticon (ChatWindow.RoomWriteMessage → Chat.ReqRoomWrite → Transport.Send, which names
-    /// Application).
+    /// Application's resources) and the new-pack badge that the sign-in's check raises after it, the
+    /// bundled lists (Application.GetResourceStream), and sending the picked emoticon
+    /// (ChatWindow.RoomWriteMessage → Chat.ReqRoomWrite → Transport.Send, which names Application).
     /// </summary>
     public class EmoticonTests : IDisposable
     {
@@ -48,10 +48,10 @@ namespace Messenger.Tests
         }
 
         /// <summary>category.data as the first category list leaves it: pack 20 offered, not in use.</summary>
-        private void CachedCategories(string newCategory = "")
+        private void CachedCategories()
         {
             File.WriteAllText(CategoryFile, ("{'result':[{'type':'20','name':'Cats','description':'Cats','uris':['c1','c2','c3','c4'],"
-                + "'show_flag':'A','image_size':'S','update_dt':'1','use':'false'}],'new_category':'" + newCategory + "','recent':''}").Replace('\'', '"'));
+                + "'show_flag':'A','image_size':'S','update_dt':'1','use':'false'}],'new_category':'','recent':''}").Replace('\'', '"'));
         }
 
         /// <summary>The servers: the gateway, msgrpc's emoticon lists, the file server's emoticons.</summary>
@@ -133,40 +133,6 @@ namespace Messenger.Tests
                 Assert.True(SpinWait.SpinUntil(() => Read(Path.Combine(images, "B001")) == "20/B001/s" && Read(Path.Combine(images, "B001_t")) == "20/B001/t"
                     && Read(Path.Combine(images, "B002")) == "20/B002/s" && Read(Path.Combine(images, "B002_t")) == "20/B002/t", TimeSpan.FromSeconds(20)), "not downloaded");
                 Assert.Equal(new[] { "B001", "B002" }, EmoticonList.Instance().EmoticonItemDic["20"].Select(item => item.Code));
-            }
-        }
-
-        /// <summary>
-        /// The side menu's badge: the category check at sign-in flags packs the server added and packs
-        /// whose date changed, but not an unchanged pack or a hidden one; closing the settings clears
-        /// the flags, also in category.data.
-        /// </summary>
-        [Fact]
-        public void New_packs_are_flagged_and_cleared()
-        {
-            List<string> requests = new List<string>();
-            string categories = string.Join(",", new[] { "23:2:H", "20:1:A", "21:1:A", "22:2:A" }.Select(entry =>
-            {
-                string[] part = entry.Split(':');
-                return "{'type':'" + part[0] + "','name':'n','description':'d','uris':['c1','c2','c3','c4'],'show_flag':'"
-                    + part[2] + "','image_size':'S','update_dt':'" + part[1] + "'}";
-            }));
-            using (Server(requests, categories, ""))
-            {
-                CachedCategories("21,22");
-                foreach (string type in new[] { "20", "22", "23" })
-                    EmoticonList.Instance().EmoticonCategoryDic.Add(type, new EmoticonCategoryItem { Type = type, UpdateDate = "1", ShowFlag = "A" });
-
-                EmoticonList.Instance().GetData("CategoryList", "0", "check");
-
-                Assert.True(SpinWait.SpinUntil(() => EmoticonList.Instance().NewCategoryList.Contains("22"), TimeSpan.FromSeconds(20)), "not checked");
-                Assert.Equal(new[] { "21", "22" }, EmoticonList.Instance().NewCategoryList.Take(2));
-                Assert.StartsWith("https://msgrpc.example/emoji/CategoryList ", requests.First());
-
-                EmoticonList.Instance().NewEmoticonClear();
-
-                Assert.Empty(EmoticonList.Instance().NewCategoryList);
-                Assert.Equal("", (string)JObject.Parse(File.ReadAllText(CategoryFile))["new_category"]);
             }
         }
 

@@ -62,6 +62,9 @@ namespace Messenger.Tests
             {
                 using (SslStream tls = new SslStream(client.GetStream()))
                 {
+                    // A handshake that the client leaves unfinished (a refused certificate) ends here
+                    // in bounded time, so that the client's close does not wait for it.
+                    tls.ReadTimeout = 10000;
                     tls.AuthenticateAsServer(FakeServer.Certificate);
                     StringBuilder head = new StringBuilder();
                     while (!head.ToString().EndsWith("\r\n\r\n"))
@@ -81,6 +84,7 @@ namespace Messenger.Tests
                     tls.Write(answer, 0, answer.Length);
                     Interlocked.Increment(ref _connections);
                     Interlocked.Increment(ref _open);
+                    tls.ReadTimeout = Timeout.Infinite;
                     try
                     {
                         // Hold the connection until the client closes it.

@@ -18,7 +18,8 @@ namespace Messenger.Tests
     /// read Application's resources, so none of them load under Mono: the tests call FileBox as
     /// FileBoxViewModel does (GetData("", "F", "N", null, "", search), FileTransfer with the MsgFile that
     /// its DownloadFileTransfer builds) and read the events that the view model turns into the list.
-    /// Sharing (CreateChatWindow / REQRoomCreate with the FileItemViewModel) runs only in those classes.
+    /// The share window's room search goes through Search with that window's handler, as here; sharing
+    /// itself (CreateChatWindow / REQRoomCreate with the FileItemViewModel) runs only in those classes.
     /// </summary>
     public class FileBoxTests
     {
@@ -140,6 +141,49 @@ namespace Messenger.Tests
                 fileBox.GetData("", "F", "N", null, "", "plan");
                 Assert.True(failed.Wait(TimeSpan.FromSeconds(20)), "not reported");
             }
+        }
+
+        /// <summary>
+        /// The share window's room search (FileShareWindowModel.Search hands Search its own handler):
+        /// the hits come back to that handler; a failed search ends there too and is not shown in the
+        /// room list.
+        /// </summary>
+        [Fact]
+        public void File_share_search_answers_its_window_and_not_the_room_list()
+        {
+            SignedIn();
+            JObject sent = null;
+            bool fail = false;
+            int roomListErrors = 0;
+            EventHandler roomListError = (sender, e) => roomListErrors++;
+            ChatRoomList.Instance().SearchErrorEvent += roomListError;
+            try
+            {
+                using (new FakeServer(request =>
+                {
+                    if (fail)
+                        throw new FakeStatusException(500, "down");
+                    Assert.Equal("https://msgrpc.example/message/msgrpc/Search", request.Url.GetLeftPart(UriPartial.Path));
+                    sent = JObject.Parse(request.Form["params"]);
+                    return "{\"code\":\"0000\",\"result\":[{\"roomSeq\":\"77\",\"msgSeq\":\"5\",\"message\":\"budget plan\"}]}";
+                }))
+                {
+                    NetResult found = Wait.For(handler => Search.Instance().GetData(handler, "budget"));
+                    Assert.Equal(Protocol.ROOMSEARCH, found.Command);
+                    Assert.Equal(NetStatus.NO_ERROR, found.Status);
+                    Assert.Equal("77", (string)((JToken)found.Argument)[0]["roomSeq"]);
+                    Assert.Equal("budget", (string)sent["message"]);
+                    Assert.Equal("session-key", (string)sent["access_token"]);
+
+                    fail = true;
+                    Assert.Null(Wait.For(handler => Search.Instance().GetData(handler, "budget")));
+                }
+            }
+            finally
+            {
+                ChatRoomList.Instance().SearchErrorEvent -= roomListError;
+            }
+            Assert.Equal(0, roomListErrors);
         }
 
         /// <summary>The MsgFile that FileBoxViewModel.DownloadFileTransfer builds for a listed file.</summary>

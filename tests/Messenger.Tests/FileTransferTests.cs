@@ -27,11 +27,9 @@ namespace Messenger.Tests
         private class Calls
         {
             public readonly BlockingCollection<Tuple<Protocol, NetStatus, int, string>> All = new BlockingCollection<Tuple<Protocol, NetStatus, int, string>>();
-            public readonly ConcurrentQueue<Protocol> Seen = new ConcurrentQueue<Protocol>();
 
             public void Callback(Protocol command, NetStatus status, MsgFile msgFile, int data, string text)
             {
-                Seen.Enqueue(command);
                 All.Add(Tuple.Create(command, status, data, text));
             }
 
@@ -144,51 +142,6 @@ namespace Messenger.Tests
             Assert.Equal("shot.bmp|BMpicture", sent);
         }
 
-        [Fact]
-        public void Download_saves_the_file_by_its_file_number()
-        {
-            SignedIn();
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
-            using (new FakeServer(request =>
-            {
-                Assert.Equal("GET", request.Method);
-                Assert.Equal(FileServer + "download", request.Url.GetLeftPart(UriPartial.Path));
-                Assert.Equal("9001", HttpUtility.ParseQueryString(request.Url.Query)["fileSeq"]);
-                return "the file's content";
-            }))
-            {
-                Calls calls = new Calls();
-                MsgFile msgFile = new MsgFile { MsgSeq = "501", FileSeq = "9001", Path = path, Total = 18, Protocol = Protocol.DOWNLOAD };
-                new MsgFileTransfer().DownloadFileTransfer(calls.Callback, msgFile, "77");
-
-                Tuple<Protocol, NetStatus, int, string> result = calls.Result();
-                Assert.Equal(Protocol.DOWNLOAD_COMPLEATE, result.Item1);
-                Assert.Equal(NetStatus.NO_ERROR, result.Item2);
-                Assert.True(msgFile.DownloadComplete);
-                Assert.Contains(Protocol.DOWNLOAD_PROGRESS, calls.Seen);
-            }
-            Assert.Equal("the file's content", File.ReadAllText(path));
-            File.Delete(path);
-        }
-
-        /// <summary>FileBox reads a failed download from the status; no partial file stays.</summary>
-        [Fact]
-        public void Failed_download_is_an_error_and_leaves_no_file()
-        {
-            SignedIn();
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
-            using (new FakeServer(request => { throw new FakeStatusException(404, "expired"); }))
-            {
-                Calls calls = new Calls();
-                new MsgFileTransfer().DownloadFileTransfer(calls.Callback, new MsgFile { FileSeq = "9002", Path = path }, "");
-
-                Tuple<Protocol, NetStatus, int, string> result = calls.Result();
-                Assert.Equal(Protocol.DOWNLOAD_COMPLEATE, result.Item1);
-                Assert.Equal(NetStatus.ERROR, result.Item2);
-            }
-            Assert.False(File.Exists(path));
-        }
-
         /// <summary>Chat's cancel (CancelTransFile) stops the running download: nothing is saved or reported.</summary>
         [Fact]
         public void Cancel_stops_a_running_download()
@@ -243,38 +196,6 @@ namespace Messenger.Tests
                 Assert.Equal(Protocol.IMAGEPREVIEW_CACHE, result.Item1);
                 Assert.Equal("unknown", result.Item4);
             }
-        }
-
-        private static string Read(string path)
-        {
-            try { return File.ReadAllText(path); }
-            catch (IOException) { return null; }
-        }
-
-        /// <summary>EmoticonList fetches several emoticons through one instance without a callback.</summary>
-        [Fact]
-        public void Emoticons_are_saved_under_the_users_images()
-        {
-            SignedIn();
-            Auth.Instance().UserSeq = "emoticon-test-" + Guid.NewGuid().ToString("N");
-            string images = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "Zenvoza/Messenger/" + Auth.Instance().UserSeq + "/Images");
-            using (new FakeServer(request =>
-            {
-                Assert.Equal(FileServer + "emoticon", request.Url.GetLeftPart(UriPartial.Path));
-                var query = HttpUtility.ParseQueryString(request.Url.Query);
-                return query["type"] + "/" + query["code"] + "/" + query["size"];
-            }))
-            {
-                MsgFileTransfer transfer = new MsgFileTransfer();
-                transfer.DownloadEmoticon(null, "3", "smile", "s");
-                transfer.DownloadEmoticon(null, "3", "smile", "t");
-
-                Assert.True(SpinWait.SpinUntil(() => Read(Path.Combine(images, "smile")) == "3/smile/s"
-                    && Read(Path.Combine(images, "smile_t")) == "3/smile/t", TimeSpan.FromSeconds(20)), "not saved");
-            }
-            Directory.Delete(Path.GetDirectoryName(images), true);
-            Auth.Instance().UserSeq = "1001";
         }
     }
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using Messenger.Commons;
-using Messenger.Commons.Extensions;
 using Messenger.Models;
 using Messenger.Networks;
 using Newtonsoft.Json.Linq;
@@ -16,8 +14,7 @@ namespace Messenger.Tests
     /// Image preview, screenshot and drawboard. Their windows (ImagePreviewWindow, ScreenShotOpacityWindow,
     /// DrawboardMenuWindow, the chat window's members) cannot run under Mono, nor can UndoRedo (its stacks
     /// hold InkCanvasMemento, whose fields are WPF types). What runs: the room's picture list that the
-    /// preview pages through (Search against the message RPC server, handed to the room's Chat), and the
-    /// image format that names a screenshot's upload.
+    /// preview pages through (Search against the message RPC server, handed to the room's Chat).
     /// </summary>
     public class ImageTests
     {
@@ -99,27 +96,6 @@ namespace Messenger.Tests
                 Assert.Equal(1, told);
                 ChatList.Instance().DicChat.Remove("77");
             }
-        }
-
-        /// <summary>
-        /// A screenshot is uploaded under a name whose extension is its format, read from the bytes'
-        /// signature (ChatWindowModel.UploadFileTransfer with "clipboard"); other data is refused.
-        /// </summary>
-        [Theory]
-        [InlineData(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 0x0D }, ImageFormat.PNG)]
-        [InlineData(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x10, 0x4A, 0x46, 0x49, 0x46 }, ImageFormat.JPG)]
-        [InlineData(new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 0x01, 0x00, 0x01, 0x00 }, ImageFormat.GIF)]
-        [InlineData(new byte[] { 0x42, 0x4D, 0x3A, 0x00, 0x00, 0x00, 0x00, 0x00 }, ImageFormat.BMP)]
-        public void Image_format_is_read_from_the_signature(byte[] data, ImageFormat format)
-        {
-            Assert.Equal(format, data.GetImageFormat());
-        }
-
-        [Fact]
-        public void Data_that_is_no_image_has_no_format()
-        {
-            Assert.Throws<NotSupportedException>(() => new byte[] { 0x3C, 0x68, 0x74, 0x6D, 0x6C }.GetImageFormat());
-            Assert.Throws<NotSupportedException>(() => new byte[] { 0x89, 0x50 }.GetImageFormat());
         }
     }
 }

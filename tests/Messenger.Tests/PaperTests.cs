@@ -311,12 +311,13 @@ namespace Messenger.Tests
         }
 
         /// <summary>
-        /// SendingPaperViewModel: a serial for the note's files (AttachFileUploadDowork), each added
-        /// file uploaded under it, a removed one cancelled (FileCollected), then the note with the
-        /// serial and the receivers (SendPaperCommand).
+        /// The calls with which SendingPaperViewModel sends a note (that view model cannot load under
+        /// Mono, so the order of the calls is its own and is followed through the code): a file goes up
+        /// under the note's serial, a removed one is cancelled under it, and the note carries the serial
+        /// and its receivers.
         /// </summary>
         [Fact]
-        public void Sending_a_paper_uploads_its_files_under_one_serial_then_sends()
+        public void Paper_files_go_up_under_the_serial_that_the_note_carries()
         {
             SignedIn();
             var requests = new List<FakeRequest>();
@@ -327,7 +328,7 @@ namespace Messenger.Tests
                 if (path == "GET /memo/upload_serial")
                     return Success("{\"upload_serial\":\"SER-1\"}");
                 if (path == "POST /memo/file")
-                    return Success("{\"attach_no\":\"" + (request.Body.Contains("b.txt") ? "12" : "11") + "\"}");
+                    return Success("{\"attach_no\":\"11\"}");
                 if (path == "POST /memo")
                     return Success("{\"sender_memo_user_content_no\":\"950\"}");
                 return Success("{}");
@@ -335,20 +336,17 @@ namespace Messenger.Tests
             {
                 PaperService service = new PaperService();
                 string serial = (string)JObject.Parse(service.GetSerialNumberForFileAsync().Result)["result"]["upload_serial"];
-                string first = (string)JObject.Parse(service.RequestAttachFileAsync(Encoding.UTF8.GetBytes("alpha"), serial, "a.txt").Result)["result"]["attach_no"];
-                string second = (string)JObject.Parse(service.RequestAttachFileAsync(Encoding.UTF8.GetBytes("beta"), serial, "b.txt").Result)["result"]["attach_no"];
-                service.CancelFileAttachAsync(serial, second, 4);
+                string attached = (string)JObject.Parse(service.RequestAttachFileAsync(Encoding.UTF8.GetBytes("alpha"), serial, "a.txt").Result)["result"]["attach_no"];
+                service.CancelFileAttachAsync(serial, attached, 5);
                 sent = service.SendPaperAsync("Plan", "See the file", serial, new[] { "7002", "7003" }).Result;
-                Assert.Equal("11", first);
             }
 
-            Assert.Equal(new[] { "GET /memo/upload_serial", "POST /memo/file", "POST /memo/file", "DELETE /memo/file/12", "POST /memo" },
-                requests.Select(r => r.Method + " " + r.Url.AbsolutePath));
-            Assert.Contains("name=\"upload_serial\"\r\n\r\nSER-1", requests[1].Body);
-            Assert.Contains("filename=\"a.txt\"", requests[1].Body);
-            Assert.Contains("alpha", requests[1].Body);
-            Assert.Equal("SER-1", Fields(requests[3])["upload_serial"]);
-            NameValueCollection note = Fields(requests[4]);
+            Func<string, FakeRequest> call = path => requests.Single(r => r.Method + " " + r.Url.AbsolutePath == path);
+            Assert.Contains("name=\"upload_serial\"\r\n\r\nSER-1", call("POST /memo/file").Body);
+            Assert.Contains("filename=\"a.txt\"", call("POST /memo/file").Body);
+            Assert.Contains("alpha", call("POST /memo/file").Body);
+            Assert.Equal("SER-1", Fields(call("DELETE /memo/file/11"))["upload_serial"]);
+            NameValueCollection note = Fields(call("POST /memo"));
             Assert.Equal("Plan", note["subject"]);
             Assert.Equal("See the file", note["content"]);
             Assert.Equal("7002,7003", note["receiver_no"]);

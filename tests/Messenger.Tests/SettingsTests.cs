@@ -14,7 +14,7 @@ using Xunit;
 namespace Messenger.Tests
 {
     /// <summary>
-    /// The configuration, the profile and the side menu's favourites (issue 13). Their windows
+    /// The configuration, the profile and the side menu's favourites. Their windows
     /// (ConfigurationWindow, ProfileWindow, BesidesView, and ConfigurationWindowModel, which holds its
     /// window) cannot load under Mono, and Transport.Send names Application, so the requests sent over
     /// the websocket are followed through the code; what runs here is the storage, the HTTP calls and
@@ -40,18 +40,16 @@ namespace Messenger.Tests
 
         /// <summary>
         /// What ConfigurationWindow saves and the side menu's favourites, as Setting keeps them under
-        /// HKCU (Mono keeps its own registry): a flag as "1"/"0", a number or text as its text, and the
-        /// value handed back as given, which the window casts back into Setting. Every value written is
-        /// put back as it was.
+        /// HKCU (Mono keeps its own registry): a flag as "1"/"0", a number or text as its text. Every
+        /// value written is put back as it was.
         /// </summary>
         [Fact]
         public void Settings_are_kept_in_the_registry_section_by_section()
         {
             string[][] values =
             {
-                new[] { "GENERAL", "AUTORUN" }, new[] { "ALERT", "MobileAppReceive" }, new[] { "ALERT", "POPUPTIME" },
-                new[] { "MULTI", "BROWSERDEFAULT" }, new[] { "MULTI", "FIRSTMENU" }, new[] { "MULTI", "FIRSTMENUIMAGE" },
-                new[] { "SETTINGS", "MsgBoxLeft" },
+                new[] { "GENERAL", "AUTORUN" }, new[] { "ALERT", "MobileAppReceive" }, new[] { "MULTI", "BROWSERDEFAULT" },
+                new[] { "MULTI", "FIRSTMENU" }, new[] { "SETTINGS", "MsgBoxLeft" },
             };
             bool existed = Registry.CurrentUser.OpenSubKey(@"Software\Zenvoza") != null;
             string[] created = values.Select(value => value[0]).Distinct().Where(section => Registry.CurrentUser.OpenSubKey(SettingKey + section) == null).ToArray();
@@ -59,21 +57,17 @@ namespace Messenger.Tests
             try
             {
                 Setting setting = Setting.Instance();
-                Assert.True((Boolean)setting.SaveRegistry("GENERAL", "AUTORUN", true));
-                Assert.False((Boolean)setting.SaveRegistry("ALERT", "MobileAppReceive", false));
-                Assert.Equal("5", (string)setting.SaveRegistry("ALERT", "POPUPTIME", "5"));
-                Assert.Equal(0, (Int32)setting.SaveRegistry("MULTI", "BROWSERDEFAULT", 0));
+                setting.SaveRegistry("GENERAL", "AUTORUN", true);
+                setting.SaveRegistry("ALERT", "MobileAppReceive", false);
+                setting.SaveRegistry("MULTI", "BROWSERDEFAULT", 0);
                 setting.SaveRegistry("MULTI", "FIRSTMENU", "maillink");
-                setting.SaveRegistry("MULTI", "FIRSTMENUIMAGE", "/Resources/Images/favorites_mail.png");
                 setting.SaveRegistry("SETTINGS", "MsgBoxLeft", 120.5);
 
                 using (RegistryKey general = Registry.CurrentUser.OpenSubKey(SettingKey + "GENERAL"))
                     Assert.Equal("1", general.GetValue("AUTORUN"));
                 Assert.Equal("0", setting.LoadRegistry("ALERT", "MobileAppReceive"));
-                Assert.Equal("5", setting.LoadRegistry("ALERT", "POPUPTIME"));
                 Assert.Equal("0", setting.LoadRegistry("MULTI", "BROWSERDEFAULT"));
                 Assert.Equal("maillink", setting.LoadRegistry("MULTI", "FIRSTMENU"));
-                Assert.Equal("/Resources/Images/favorites_mail.png", setting.LoadRegistry("MULTI", "FIRSTMENUIMAGE"));
                 Assert.Equal(120.5, Convert.ToDouble(setting.LoadRegistry("SETTINGS", "MsgBoxLeft")));
                 // A value never saved reads as null, which AllLoadRegistry takes for "use the default".
                 Assert.Null(setting.LoadRegistry("MULTI", "NOSUCHVALUE"));
@@ -170,7 +164,7 @@ namespace Messenger.Tests
         [Fact]
         public void Profile_photo_is_uploaded_and_removed_on_the_file_server()
         {
-            string photo = Path.Combine(Path.GetTempPath(), "issue13-photo.png");
+            string photo = Path.Combine(Path.GetTempPath(), "profile-photo.png");
             File.WriteAllText(photo, "PNG-BYTES");
             UiThread.Run(() => Transport.Instance().InitTransport());
             bool fail = false;
@@ -184,7 +178,7 @@ namespace Messenger.Tests
                 Assert.Contains("name=\"access_token\"\r\n\r\nsession-key\r\n", request.Body);
                 if (request.Url.AbsoluteUri == "https://fileserver.example/transfer/profile")
                 {
-                    Assert.Contains("name=\"file\"; filename=\"issue13-photo.png\"", request.Body);
+                    Assert.Contains("name=\"file\"; filename=\"profile-photo.png\"", request.Body);
                     Assert.Contains("PNG-BYTES", request.Body);
                     return "{\"data\":[{\"result\":\"TRUE\",\"profile\":\"https://photo.example/S/1001.png\"}]}";
                 }

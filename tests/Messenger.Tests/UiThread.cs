@@ -32,16 +32,22 @@ namespace Messenger.Tests
     public static class UiThread
     {
         private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+        private static ManualResetEventSlim _last;
 
         static UiThread()
         {
             new Thread(() => { foreach (Action action in Work.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// Runs body here and waits for it. A body that never ends holds the thread for good: the tests
+        /// after it fail at once instead of each waiting behind it.
+        /// </summary>
         public static void Run(Action body)
         {
+            Assert.True(_last == null || _last.IsSet, "an earlier test still holds the UI thread");
             ExceptionDispatchInfo error = null;
-            ManualResetEventSlim done = new ManualResetEventSlim();
+            ManualResetEventSlim done = _last = new ManualResetEventSlim();
             Work.Add(() =>
             {
                 try { body(); }

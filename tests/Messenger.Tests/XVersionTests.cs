@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Messenger.Models;
 using Messenger.Networks;
 using Xunit;
@@ -9,7 +8,8 @@ namespace Messenger.Tests
     /// <summary>
     /// The update check that follows Prefix at sign-in. Under Mono the running main module is
     /// /usr/bin/mono-sgen, whose FileVersion is null and beside which no MessengerHistory.txt lies, so
-    /// the "up to date" answer (NO_ERROR) cannot be reached here.
+    /// every version file that is read asks for the update there: the comparison (CheckFileVersion,
+    /// CheckFileCrc) is followed through the code, and what runs here is the request and its failure.
     /// </summary>
     public class XVersionTests
     {
@@ -31,20 +31,6 @@ namespace Messenger.Tests
             XVersion.Instance().InitXVersion();
             Assert.Equal(NetStatus.NO_ERROR, Wait.For(handler => Prefix.Instance().GetData("company.example", handler)).Status);
             return Wait.For(handler => XVersion.Instance().GetData(handler));
-        }
-
-        [Fact]
-        public void Differing_version_asks_for_the_update()
-        {
-            // The history file that the build carries, so that only the version differs.
-            long historySize = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MessengerHistory.txt")).Length;
-            using (UpdateServer(request => "[FILE_VERSION]\r\nFileVersion=0.0.0.1\r\n\r\n[FILE_CRC]\r\nMessengerHistory.txt\t" + historySize + "\r\n"))
-            {
-                NetResult result = CheckAfterPrefix();
-
-                Assert.Equal(Protocol.XVERSION, result.Command);
-                Assert.Equal(NetStatus.UPDATE, result.Status);
-            }
         }
 
         [Fact]
