@@ -338,7 +338,7 @@ namespace Messenger.Views
             {
                 _mainWindow.AddBuddyTaskBarClick();
             }
-            else if (_msgType.Equals("User"))
+            else if (_msgType.Equals("User") || _msgType.Equals("AcceptBuddy"))
             {
             }
             else if (_msgType.Equals("NewMessage"))
