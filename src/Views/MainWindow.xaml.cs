@@ -559,8 +559,7 @@ namespace Messenger.Views
             if (isPopup)
             {
                 // The web window shows itself once the page (or its 5 s fallback) gives its size.
-                WebBrowserWindow webReadPaper = new WebBrowserWindow(this, "ReadMsg");
-                webReadPaper.CallReadPaper(paperNo, group);
+                CreateWebBrowserWindow("ReadMsg", null).CallReadPaper(paperNo, group);
                 return;
             }
 
@@ -581,8 +580,7 @@ namespace Messenger.Views
         /// </summary>
         public void CallSendPaper(string userSeq, string msgNo, string msgType, string group)
         {
-            WebBrowserWindow webSendPaper = new WebBrowserWindow(this, "SendMsg");
-            webSendPaper.CallSendPaper(userSeq, msgNo, msgType, group);
+            CreateWebBrowserWindow("SendMsg", null).CallSendPaper(userSeq, msgNo, msgType, group);
         }
 
         /// <summary>
