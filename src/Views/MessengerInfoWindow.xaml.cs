@@ -12,6 +12,7 @@ namespace Messenger.Views
     public partial class MessengerInfoWindow : Window
     {
         public event System.EventHandler CloseEvent;
+        private bool _closing;
 
         // Messenger 정보창 생성자
         public MessengerInfoWindow(MainWindow parent)
@@ -92,8 +93,15 @@ namespace Messenger.Views
         /// <param name="e"></param>
         private void Window_Deactivated(object sender, System.EventArgs e)
         {
-            // Clicking outside the window closes it.
-            Close();
+            // Clicking outside the window closes it. Closing deactivates the window too, and Close
+            // may not be called again while closing.
+            if (!_closing)
+                Close();
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            _closing = true;
         }
     }
 }
