@@ -604,7 +604,7 @@ namespace Messenger.Views
 
         #endregion
 
-        #region side menu, web pages and profile (issue 13)
+        #region side menu, web pages and profile
 
         /// <summary>
         /// The key under which the side menu asks for the web paper box (IsPaper, GetPaper).
