@@ -53,9 +53,9 @@ namespace Messenger.Models
         public string Is_MultiCaht { get { return _is_multichat; } set { _is_multichat = value; } }
         public string New_Message { get { return _new_message; } set { _new_message = value; } }
         /// <summary>
-        /// Notifies only on an actual change.
+        /// Notifies only on an actual change; the room's floating window follows it.
         /// </summary>
-        public bool IsBlink { get { return _isBlink; } set { if(_isBlink != value) { _isBlink = value; ViewModelPropertyChange("IsBlink"); } } }
+        public bool IsBlink { get { return _isBlink; } set { if(_isBlink != value) { _isBlink = value; ViewModelPropertyChange("IsBlink"); ChatRoomList.Instance().ModifyFloatingRoomBlink(_roomSeq, value); } } }
         public bool IsMyRoom { get { return _isMyRoom; } set { _isMyRoom = value; } }
         public string RoomType { get { return _roomType; } set { _roomType = value; } }
         public string GroupInfoNo { get { return _groupInfoNo; } set { _groupInfoNo = value; } }

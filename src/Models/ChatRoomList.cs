@@ -483,6 +483,15 @@ namespace Messenger.Models
             }
         }
 
+        internal void ModifyFloatingRoomBlink(string roomSeq, bool isBlink)
+        {
+            var floatingChatRoom = this.FindFloatingRoom(roomSeq);
+            if (floatingChatRoom != null)
+            {
+                floatingChatRoom.IsBlink = isBlink;
+            }
+        }
+
         internal void ModifyFloatingRoomName(string roomSeq, string roomName)
         {
             if (string.IsNullOrWhiteSpace(roomSeq))

@@ -56,7 +56,9 @@ namespace Messenger.ViewModels
       }
       set
       {
-        SetProperty(ref _isBlink, value);
+        // Background is computed from IsBlink, so it changes with it.
+        if (SetProperty(ref _isBlink, value))
+          OnPropertyChanged("Background");
       }
     }
 

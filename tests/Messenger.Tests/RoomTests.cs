@@ -51,6 +51,31 @@ namespace Messenger.Tests
         }
 
         /// <summary>
+        /// A new message in a room, then the room read (MainWindowModel.OnNotifyEvent and
+        /// DecreaseUnreadCount set the listed room's IsBlink): its floating window lights and goes
+        /// out with it, and its Background binding is told each time.
+        /// </summary>
+        [Fact]
+        public void Unread_highlight_reaches_the_floating_room()
+        {
+            UiThread.Run(() =>
+            {
+                ChatRoom room = Listed("77", "Kim, Lee");
+                FloatingChatRoomViewModel floating = new FloatingChatRoomViewModel("77", "Kim, Lee", false);
+                List<string> changed = new List<string>();
+                floating.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+                ChatRoomList.Instance().AddFloatingRoom(floating);
+
+                room.IsBlink = true;
+                Assert.True(floating.IsBlink);
+                room.IsBlink = false;
+                Assert.False(floating.IsBlink);
+                Assert.Equal(new[] { "IsBlink", "Background", "IsBlink", "Background" }, changed);
+                ChatRoomList.Instance().RemoveFloatingRoom("77");
+            });
+        }
+
+        /// <summary>
         /// A Notify for a room with no window: MainWindowModel.OnNotifyEvent hands the message to the
         /// room list. A listed room shows it in place; an unlisted one is announced for creation with
         /// the room type from the Notify (RoomListViewModel then adds it and asks for its info).
