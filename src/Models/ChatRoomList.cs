@@ -714,9 +714,19 @@ namespace Messenger.Models
             room.IsActivated = activated;
         }
 
+        /// <summary>
+        /// Reopens the floating rooms kept in the registry (FloatingChatRoom keeps each open one
+        /// with its "left;top") at their places, once the room list has arrived. A room already
+        /// floating stays where it is.
+        /// </summary>
         public void LoadFloatingRoomsInfo()
         {
-            
+            foreach (string roomSeq in Setting.Instance().LoadRegistryNames("FLOATINGROOM"))
+            {
+                string[] position = (Setting.Instance().LoadRegistry("FLOATINGROOM", roomSeq) as string).Split(';');
+                if (FindFloatingRoom(roomSeq) == null)
+                    CreateAndShowFloatingRoom(roomSeq, Convert.ToDouble(position[0]), Convert.ToDouble(position[1]));
+            }
         }
     }
 }

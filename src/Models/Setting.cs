@@ -170,6 +170,23 @@ namespace Messenger.Models
         }
 
         /// <summary>
+        /// Current User 영역에서 subKey 에 저장된 attribute 명 목록을 불러옴
+        /// </summary>
+        /// <param name="subKey">HKCU 하위 레지스트리 Path</param>
+        /// <returns></returns>
+        public String[] LoadRegistryNames(String subKey) {
+            subKey = "Software\\Zenvoza\\Messenger\\Setting\\" + subKey;
+
+            RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey, true);
+
+            if(key == null) {
+                return new String[0];
+            }
+
+            return key.GetValueNames();
+        }
+
+        /// <summary>
         /// Current User에 데이터 를 삭제한다.
         /// </summary>
         /// <param name="subKey">HKCU 하위 레지스트리 Path</param>

@@ -318,11 +318,12 @@ namespace Messenger.ViewModels
             _mainWindow.RedrawMsgCount();
 
             // The first room list is built silently (FirstReq), so it is shown here, as is the
-            // list after a reconnect.
+            // list after a reconnect; the floating rooms kept at the last sign-out reopen.
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 if (!_mainWindow.RoomListView.bSearchModel)
                     _mainWindow.RoomListView.ViewModel.RefreshRoomList();
+                ChatRoomList.Instance().LoadFloatingRoomsInfo();
             });
 
             BReconnect = false;

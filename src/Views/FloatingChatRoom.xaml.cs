@@ -72,6 +72,7 @@ namespace Messenger.Views
                 Bound = new WindowBound(this.Left, this.Top, this.Width, this.Height);
 
                 UpdateUI();
+                SaveRegistry();
 
                 GlobalFunc.HideInTaskbar(this);
             }
@@ -156,16 +157,28 @@ namespace Messenger.Views
 
         /// <summary>
         /// However the window closed, its room is no longer floating, so the room list's menu
-        /// can open it again.
+        /// can open it again. Closed by sign-out or exit rather than by the user, the room is kept
+        /// for the next sign-in.
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
+            if (!isUserDeleted)
+                SaveRegistry();
             ChatRoomList.Instance().RemoveFloatingRoom(_floatingChatRoomViewModel.RoomSeq);
+        }
+
+        /// <summary>
+        /// The open room and its place are kept (section FLOATINGROOM, the room's number, "left;top"),
+        /// so ChatRoomList.LoadFloatingRoomsInfo reopens it after the next sign-in.
+        /// </summary>
+        private void SaveRegistry()
+        {
+            Setting.Instance().SaveRegistry("FLOATINGROOM", _floatingChatRoomViewModel.RoomSeq, Left + ";" + Top);
         }
 
         private void DeleteRegistry()
         {
-
+            Setting.Instance().DeleteRegistry("FLOATINGROOM", _floatingChatRoomViewModel.RoomSeq);
         }
 
         /// <summary>
@@ -174,9 +187,10 @@ namespace Messenger.Views
         private void Window_LocationChanged(object sender, EventArgs e)
         {
             // Layout is rerun only while the left button is held, that is, during a drag. Moves
-            // made in code with the button up do not trigger it.
+            // made in code with the button up do not trigger it. Every new place is kept.
             if (Mouse.LeftButton == MouseButtonState.Pressed)
                 UpdateUI();
+            SaveRegistry();
         }
     }
 }

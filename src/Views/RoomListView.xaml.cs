@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Messenger.Commons;
+using Messenger.Commons.Utils;
 using Messenger.Networks;
 using Messenger.ViewModels;
 using Image = System.Windows.Controls.Image;
@@ -67,6 +68,8 @@ namespace Messenger.Views
             SearchInit(true);
             if (_viewModel != null)
                 _viewModel.AllCloseChat();
+            // The floating rooms close too; their registry entries stay for the next sign-in.
+            GlobalFunc.FindWindows<FloatingChatRoom>().ForEach(window => window.Close());
 
             _viewModel.Rooms.Clear();
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Messenger.Models;
 using Messenger.ViewModels;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Messenger.Tests
@@ -72,6 +73,37 @@ namespace Messenger.Tests
                 Assert.False(floating.IsBlink);
                 Assert.Equal(new[] { "IsBlink", "Background", "IsBlink", "Background" }, changed);
                 ChatRoomList.Instance().RemoveFloatingRoom("77");
+            });
+        }
+
+        /// <summary>
+        /// Each time the room list has come (MainWindowModel.OnMsgOpen), LoadFloatingRoomsInfo reopens
+        /// the floating rooms kept in the registry; making a window throws under Mono. A kept room
+        /// still floating, as after a reconnect, is left where it is: no window is made.
+        /// </summary>
+        [Fact]
+        public void Kept_floating_room_still_open_is_left_in_place()
+        {
+            UiThread.Run(() =>
+            {
+                bool existed = Registry.CurrentUser.OpenSubKey(@"Software\Zenvoza") != null;
+                Listed("77", "Kim, Lee");
+                FloatingChatRoomViewModel floating = new FloatingChatRoomViewModel("77", "Kim, Lee", false);
+                ChatRoomList.Instance().AddFloatingRoom(floating);
+                Setting.Instance().SaveRegistry("FLOATINGROOM", "77", 120.5 + ";" + 80);
+                try
+                {
+                    ChatRoomList.Instance().LoadFloatingRoomsInfo();
+
+                    Assert.Same(floating, ChatRoomList.Instance().FindFloatingRoom("77"));
+                }
+                finally
+                {
+                    ChatRoomList.Instance().RemoveFloatingRoom("77");
+                    Setting.Instance().DeleteRegistry("FLOATINGROOM", "77");
+                    if (!existed)
+                        Registry.CurrentUser.DeleteSubKeyTree(@"Software\Zenvoza", false);
+                }
             });
         }
 
