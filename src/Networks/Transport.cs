@@ -72,10 +72,12 @@ namespace Messenger.Networks
         }
 
         /// <summary>
-        /// Used for logout. Setting _isLogout keeps OnClosed from starting a reconnect.
+        /// Used for logout, after which the sign-in is no longer complete. Setting _isLogout keeps
+        /// OnClosed from starting a reconnect.
         /// </summary>
         public void WebSocketClose()
         {
+            GlobalFunc.IsLoginComplete = false;
             if (webSocketClient != null)
             {
                 _isLogout = true;
@@ -87,9 +89,11 @@ namespace Messenger.Networks
 
         /// <summary>
         /// Always returns true. The real outcome arrives later through Opened, Error or Closed.
+        /// A new connection clears the logout flag, so that its drop starts a reconnect.
         /// </summary>
         public bool Connect()
         {
+            _isLogout = false;
             string uri = "wss://" + Zookeeper.Instance().Host;    
 
             Logger.Info(uri);

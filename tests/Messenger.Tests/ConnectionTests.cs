@@ -168,6 +168,55 @@ namespace Messenger.Tests
         }
 
         [Fact]
+        public void After_a_sign_out_the_next_session_reconnects_on_a_drop()
+        {
+            TcpListener dead = new TcpListener(IPAddress.Loopback, 0);
+            dead.Start();
+            string deadHost = "127.0.0.1:" + ((IPEndPoint)dead.LocalEndpoint).Port;
+            dead.Stop();
+            using (FakeSocketServer socket = new FakeSocketServer())
+            using (new FakeServer(request => ""))   // trusts the test certificate
+            {
+                UiThread.Run(() =>
+                {
+                    Transport transport = Transport.Instance();
+                    int drops = 0;
+                    EventHandler dropped = (sender, e) => drops++;
+                    transport.MsgReconnectInitEvent += dropped;
+                    try
+                    {
+                        transport.InitTransport();
+                        GlobalFunc.IsLoginComplete = false;
+                        Zookeeper.Instance().Host = socket.Host;
+                        transport.Connect();
+                        Assert.True(SpinWait.SpinUntil(() => GlobalFunc.IsLoginComplete, TimeSpan.FromSeconds(10)), "not opened");
+
+                        // The sign-out, as ConnectionView.InitConnectionView makes it.
+                        transport.InitTransport();
+                        LogOut(socket);
+                        Assert.False(GlobalFunc.IsLoginComplete);
+
+                        // The next sign-in connects, and its socket drops (the server is gone).
+                        Zookeeper.Instance().Host = deadHost;
+                        transport.Connect();
+                        Assert.True(SpinWait.SpinUntil(() => drops > 0, TimeSpan.FromSeconds(10)), "the drop was not noticed");
+
+                        // An open ends the retry cycle, so no count is left for the other tests.
+                        Zookeeper.Instance().Host = socket.Host;
+                        transport.Connect();
+                        Assert.True(SpinWait.SpinUntil(() => GlobalFunc.IsLoginComplete, TimeSpan.FromSeconds(10)), "not opened again");
+                        LogOut(socket);
+                    }
+                    finally
+                    {
+                        transport.MsgReconnectInitEvent -= dropped;
+                        transport.InitTransport();
+                    }
+                });
+            }
+        }
+
+        [Fact]
         public void Three_retries_then_the_error_that_logs_out()
         {
             UiThread.Run(() =>
