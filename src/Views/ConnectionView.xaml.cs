@@ -73,6 +73,7 @@ namespace Messenger.Views
             EmoticonList.Instance().InitEmoticonList();
             OrgGroupList.Instance().InitOrgGroupList();
             this.LoginCancelBtn.IsEnabled = true;
+            this._mainWindow.SetConnvetionView();
 
             UserPassword.Password = "";
 

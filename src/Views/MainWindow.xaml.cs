@@ -187,7 +187,8 @@ namespace Messenger.Views
         }
 
         /// <summary>
-        /// Shows the sign-in view again (its loading state), after the OTP step.
+        /// Shows the sign-in view again in the OTP panel's place: its loading state after a code is
+        /// taken, its form after InitConnectionView.
         /// </summary>
         public void SetConnvetionView()
         {
