@@ -272,11 +272,19 @@ namespace Messenger.ViewModels
         }
 
         /// <summary>
-        /// Runs when the Zookeeper lookup finishes; the transport connects only on success,
-        /// otherwise the user is logged out with a message-server error.
+        /// Runs when the Zookeeper lookup finishes; a sign-in cancelled meanwhile ends here without a
+        /// socket, else the transport connects only on success, otherwise the user is logged out
+        /// with a message-server error.
         /// </summary>
         public void OnZookeeperWorkerCompletedEvent(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (GlobalFunc.IsLoginCancel == true)
+            {
+                _mainWindow.ConnectionView.LoginCancelCompleate();
+                GlobalFunc.IsLoginCancel = false;
+                return;
+            }
+
             NetResult result = (NetResult)e.Result;
             if (result.Status.Equals(NetStatus.NO_ERROR))
             {

@@ -38,7 +38,6 @@ namespace Messenger.Views
         private System.Windows.Forms.NotifyIcon _trayIcon;
         private List<int> _taskBarSlots = new List<int>();
         private int _unReadMsgCount;
-        private bool _connectRequested;
         private bool _exit;
 
         public MainWindow()
@@ -86,12 +85,11 @@ namespace Messenger.Views
         #region sign-in, connection, sign-out and exit
 
         /// <summary>
-        /// The sign-in has reached the message server; from here on no sign-in step is left whose
-        /// completion would finish a cancel.
+        /// The sign-in has reached the message server; from here on the lookup's completion, then
+        /// the next websocket frame, finishes a cancel.
         /// </summary>
         public void Connect()
         {
-            _connectRequested = true;
             _mainWindowModel.Connect();
         }
 
@@ -115,16 +113,14 @@ namespace Messenger.Views
         }
 
         /// <summary>
-        /// ConnectionView sets GlobalFunc.IsLoginCancel first. Before Connect the running sign-in
-        /// step sees it when it completes; after Connect the cancel is finished here.
+        /// ConnectionView sets GlobalFunc.IsLoginCancel first; the running sign-in step or lookup
+        /// sees it when it completes, an asked-for socket at its next frame, and finishes the cancel.
+        /// A refused user check sets no flag and ends the sign-in here.
         /// </summary>
         public void LoginCancel()
         {
-            if (_connectRequested)
-            {
-                GlobalFunc.IsLoginCancel = false;
+            if (!GlobalFunc.IsLoginCancel)
                 _connectionView.LoginCancelCompleate();
-            }
         }
 
         /// <summary>
@@ -136,7 +132,6 @@ namespace Messenger.Views
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 Logger.Info("Logout");
-                _connectRequested = false;
                 _mainWindowModel.InitMainwWindowModel();
                 _connectionView.InitConnectionView();
                 _organizationView.InitOrganizationView();
