@@ -121,6 +121,7 @@ namespace Messenger.ViewModels
             WebClient myWebClient = new WebClient();
             Uri downloadFromAddress = new Uri(this._view.FindResource("STR_UPDATE_FILE_URL") as string);
             string localFilePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), this._view.FindResource("STR_FOLDER_UPDATE") as string, this._view.FindResource("STR_UPDATE_FILE") as string);
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(localFilePath));
             myWebClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompletedCallback);
             myWebClient.DownloadFileAsync(downloadFromAddress, localFilePath);
 
