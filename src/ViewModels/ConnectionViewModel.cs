@@ -290,7 +290,11 @@ namespace Messenger.ViewModels
                     else
                     {
                         ConfirmBoxWindow.Show(this._view.MainWindow, (string)Application.Current.FindResource("STR_TITLE_ALARM"), GlobalFunc.GetStringResource("STR_CONNECTION_UPDATEINFOFAIL"), true);
-                        _view.InitConnectionView();
+
+                        if (GlobalFunc.IsLoginComplete == false)
+                        {
+                            _view.InitConnectionView();
+                        }
                     }
                     break;
                 #endregion
