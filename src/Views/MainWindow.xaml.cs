@@ -450,7 +450,6 @@ namespace Messenger.Views
             _trayIcon.DoubleClick += (sender, e) => ShowMainWindow();
             _trayIcon.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
             _trayIcon.ContextMenuStrip.Items.Add(FindResource("STR_OPEN") as string, null, (sender, e) => ShowMainWindow());
-            _trayIcon.ContextMenuStrip.Items.Add(FindResource("STR_LOGOUT") as string, null, (sender, e) => CheckTimeBreakLogout());
             _trayIcon.ContextMenuStrip.Items.Add(FindResource("STR_EXIT") as string, null, (sender, e) => CloseMiviMex());
             ChangeTrayIconUserStatus(UserStatus.OFFLINE);
             _trayIcon.Visible = true;
@@ -850,8 +849,7 @@ namespace Messenger.Views
 
             _trayIcon.Text = FindResource("STR_MESSENGER") as string;
             _trayIcon.ContextMenuStrip.Items[0].Text = FindResource("STR_OPEN") as string;
-            _trayIcon.ContextMenuStrip.Items[1].Text = FindResource("STR_LOGOUT") as string;
-            _trayIcon.ContextMenuStrip.Items[2].Text = FindResource("STR_EXIT") as string;
+            _trayIcon.ContextMenuStrip.Items[1].Text = FindResource("STR_EXIT") as string;
         }
 
         /// <summary>
