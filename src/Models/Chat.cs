@@ -343,7 +343,7 @@ namespace Messenger.Models
             {
                 return;
             }
-            foreach (JObject data in result.OrderBy(item => item["msgSeq"].ToString()))
+            foreach (JObject data in result.OrderBy(item => Convert.ToUInt64(item["msgSeq"].ToString())))
             {
                 string sent_Date = data["sent_date"].ToString();
                 string sent_Time = data["sent_time"].ToString();
@@ -395,8 +395,8 @@ namespace Messenger.Models
                        });
 
 
-            // MsgSeq is sorted as text, so equal-length values come out in ascending order.
-            _imageMsgFileList = _imageMsgFileList.OrderBy(msgFile => msgFile.MsgSeq).ToList(); // 오름차순으로 변경
+            // MsgSeq is sorted as a number, so 995 comes before 1003.
+            _imageMsgFileList = _imageMsgFileList.OrderBy(msgFile => Convert.ToUInt64(msgFile.MsgSeq)).ToList(); // 오름차순으로 변경
             // Invoke is called without a null check, so a handler must be attached. The same
             // applies to the other events raised with Invoke or called directly.
             SetImageFileMsgSeqListEvent.Invoke(this, new EventArgs());

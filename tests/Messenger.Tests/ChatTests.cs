@@ -35,6 +35,7 @@ namespace Messenger.Tests
             chat.SearchMessageDic = new Dictionary<string, ChatMessage>();
             chat.SearchMsg = new ChatMessage();
             chat.FirstMsgSeq = "500";
+            chat.ImageMsgFileList = new List<MsgFile>();
             ChatList.Instance().DicChat.Remove(roomSeq);
             ChatList.Instance().Add(roomSeq, chat);
             return chat;
@@ -186,6 +187,32 @@ namespace Messenger.Tests
             Assert.Same(chat, ChatList.Instance().Find("91"));
             Assert.Null(ChatList.Instance().Find("77"));
             ChatList.Instance().DicChat.Remove("91");
+        }
+
+        /// <summary>
+        /// The room's pictures (ChatWindowModel.SearchFileList: the search for attachType F and
+        /// fileType I) are listed by message number, so the preview's previous and next keep their
+        /// order once the numbers gain a digit.
+        /// </summary>
+        [Fact]
+        public void Room_pictures_are_listed_in_message_order()
+        {
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            List<JObject> requests = new List<JObject>();
+            using (Server(requests, form => "{'code':'0000','mesg':'ok','total':3,'result':["
+                + string.Join(",", new[] { "1010", "995", "1003" }.Select(msgSeq => "{'roomSeq':'77','msgSeq':'" + msgSeq
+                    + "','message':'" + msgSeq + ".png','sent_date':'" + today + "','sent_time':'00:00','attach_type':'F','file_type':'I'}"))
+                + "]}"))
+            {
+                SignedIn();
+                Chat chat = OpenRoom("77");
+                chat.SetImageFileMsgSeqListEvent = (sender, e) => { };
+
+                Wait.For(handler => Search.Instance().GetData(handler, chat.RoomSeq, "F", "I", null, chat.FirstMsgSeq));
+
+                Assert.Equal(new[] { "995", "1003", "1010" }, chat.ImageMsgFileList.Select(file => file.MsgSeq));
+                ChatList.Instance().DicChat.Remove("77");
+            }
         }
     }
 }
