@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using Messenger.Networks;
 using Messenger.Commons;
+using Messenger.Commons.Utils;
 using Messenger.ViewModels;
 using System.IO;
 using Newtonsoft.Json.Linq;
@@ -1584,43 +1585,51 @@ namespace Messenger.Models
         //유저 Seq를 받아서 Token을 요청함 방번호 , 유저번호
         public void FileTransfer(MsgFile msgFile)
         {
-            // The dictionaries are filled on a thread-pool thread. Uploads are keyed by Dummy
-            // because they have no server msgSeq yet; downloads are keyed by MsgSeq.
-            // FileTransCallback and CancelTransFile must use the same key.
-            System.Threading.ThreadPool.QueueUserWorkItem(oArgument =>
+            // The dictionaries are filled on the caller's (UI) thread, where the transfer's
+            // callbacks reach them too; the transfer itself starts on a thread-pool thread.
+            // Uploads are keyed by Dummy because they have no server msgSeq yet; downloads are
+            // keyed by MsgSeq. FileTransCallback and CancelTransFile must use the same key.
+            MsgFileTransfer MsgFileTransfer = new MsgFileTransfer();
+            if (msgFile.Protocol.Equals(Protocol.UPLOAD))
             {
-                MsgFileTransfer MsgFileTransfer = new MsgFileTransfer();
-                if (msgFile.Protocol.Equals(Protocol.UPLOAD))
+               //id로 파일 트랜스퍼를 관리한다
+               if (!_msgFileTransferList.ContainsKey(msgFile.Dummy))
+               {
+                    _msgFileTransferList.Add(msgFile.Dummy, MsgFileTransfer);
+               }
+               if (!_fileTransferDic.ContainsKey(msgFile.Dummy))
+               {
+                   _fileTransferDic.Add(msgFile.Dummy, msgFile);
+               }
+
+                System.Threading.ThreadPool.QueueUserWorkItem(oArgument => MsgFileTransfer.UploadFileTransfer(UIFileTransCallback, msgFile, RoomSeq));
+            }
+            else//Protocol.Download
+            {
+                //파일업로드시 걸어준 dummy값을 사용변경
+                if (!_msgFileTransferList.ContainsKey(msgFile.MsgSeq))
                 {
-                   //id로 파일 트랜스퍼를 관리한다
-                   if (!_msgFileTransferList.ContainsKey(msgFile.Dummy))
-                   {
-                        _msgFileTransferList.Add(msgFile.Dummy, MsgFileTransfer);
-                   }
-                   if (!_fileTransferDic.ContainsKey(msgFile.Dummy))
-                   {
-                       _fileTransferDic.Add(msgFile.Dummy, msgFile);
-                   }
-
-                    MsgFileTransfer.UploadFileTransfer(FileTransCallback, msgFile, RoomSeq);
+                    _msgFileTransferList.Add(msgFile.MsgSeq, MsgFileTransfer);
                 }
-                else//Protocol.Download
+
+                if (!_fileTransferDic.ContainsKey(msgFile.MsgSeq))
                 {
-                    //파일업로드시 걸어준 dummy값을 사용변경
-                    if (!_msgFileTransferList.ContainsKey(msgFile.MsgSeq))
-                    {
-                        _msgFileTransferList.Add(msgFile.MsgSeq, MsgFileTransfer);
-                    }
-
-                    if (!_fileTransferDic.ContainsKey(msgFile.MsgSeq))
-                    {
-                        _fileTransferDic.Add(msgFile.MsgSeq, msgFile);
-                    }
-
-                    MsgFileTransfer.DownloadFileTransfer(FileTransCallback, msgFile, RoomSeq);
+                    _fileTransferDic.Add(msgFile.MsgSeq, msgFile);
                 }
-            });
+
+                System.Threading.ThreadPool.QueueUserWorkItem(oArgument => MsgFileTransfer.DownloadFileTransfer(UIFileTransCallback, msgFile, RoomSeq));
+            }
         }
+
+        /// <summary>
+        /// MsgFileTransfer calls back on worker threads; the call reaches FileTransCallback one at
+        /// a time on the UI thread, as BackgroundWorker completions do.
+        /// </summary>
+        private void UIFileTransCallback(Protocol command, NetStatus status, MsgFile msgFile, int callbackIntData, String imageFormat)
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() => FileTransCallback(command, status, msgFile, callbackIntData, imageFormat));
+        }
+
         public void FileTransCallback(Protocol command, NetStatus status, MsgFile msgFile, int callbackIntData, String imageFormat)
         {
             // A status other than NORMAL is only logged. No event fires and the transfer entries
@@ -1883,7 +1892,7 @@ namespace Messenger.Models
                 {
                     MsgFileTransfer MsgFileTransfer = new MsgFileTransfer();
 
-                    MsgFileTransfer.NewImageCache(FileTransCallback, msgFile, "Y");
+                    MsgFileTransfer.NewImageCache(UIFileTransCallback, msgFile, "Y");
                 });
             }
         }

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
+using Messenger.Commons.Utils;
 using Messenger.Models;
 using Messenger.Networks;
 using Newtonsoft.Json.Linq;
@@ -16,8 +18,8 @@ namespace Messenger.Tests
     /// Transport.OnReceived name Application (so no REQRoomRead, REQRoomWrite or REQRoomAddUser goes
     /// out and no RESRoomRead, RESRoomWrite, Notify, RESStatus or RESRoomAddUser comes in), Chat.Parser
     /// reads Application's resources, and ChatWindowModel holds the ChatWindow. What runs is the
-    /// in-room search (Search against the message RPC server, its result handed to the room's Chat)
-    /// and ChatList's routing by room number. Chat's constructor reads two of Application's
+    /// in-room search (Search against the message RPC server, its result handed to the room's Chat),
+    /// the room's file transfers against the file server and ChatList's routing by room number. Chat's constructor reads two of Application's
     /// resources (its field initialisers), so the room's Chat is made without it and given what the
     /// constructor sets up.
     /// </summary>
@@ -35,7 +37,9 @@ namespace Messenger.Tests
             chat.SearchMessageDic = new Dictionary<string, ChatMessage>();
             chat.SearchMsg = new ChatMessage();
             chat.FirstMsgSeq = "500";
+            chat.FileTransferDic = new Dictionary<string, MsgFile>();
             chat.ImageMsgFileList = new List<MsgFile>();
+            typeof(Chat).GetField("_msgFileTransferList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(chat, new Dictionary<string, MsgFileTransfer>());
             ChatList.Instance().DicChat.Remove(roomSeq);
             ChatList.Instance().Add(roomSeq, chat);
             return chat;
@@ -213,6 +217,46 @@ namespace Messenger.Tests
                 Assert.Equal(new[] { "995", "1003", "1010" }, chat.ImageMsgFileList.Select(file => file.MsgSeq));
                 ChatList.Instance().DicChat.Remove("77");
             }
+        }
+
+        /// <summary>
+        /// Two files sent together (the file button takes several): MsgFileTransfer calls back on
+        /// pool threads, and every call reaches the room's Chat on the UI thread (DispatcherHelper,
+        /// as App sets it up there), so both become messages of the room and no transfer is left.
+        /// </summary>
+        [Fact]
+        public void Files_sent_together_reach_the_room_on_the_UI_thread()
+        {
+            int msgSeq = 800;
+            string[] paths = { Path.GetTempFileName(), Path.GetTempFileName() };
+            using (new FakeServer(request => ("{'code':'0000','mesg':'','result':{'msgSeq':'" + Interlocked.Increment(ref msgSeq) + "','fileSeq':'9001'}}").Replace('\'', '"')))
+            {
+                Chat chat = OpenRoom("77");
+                UiThread.Run(() =>
+                {
+                    DispatcherHelper.Initialize();
+                    Thread ui = Thread.CurrentThread;
+                    bool offThread = false;
+                    int sent = 0;
+                    chat.FileTransEvent = (sender, e) =>
+                    {
+                        offThread |= Thread.CurrentThread != ui;
+                        if (((FileTransArgs)e).Protocol == Protocol.UPLOAD_COMPLEATE)
+                            sent++;
+                    };
+
+                    for (int i = 0; i < 2; i++)
+                        chat.FileTransfer(new MsgFile { Message = Path.GetFileName(paths[i]), Path = paths[i], Dummy = i.ToString(), Protocol = Protocol.UPLOAD, FileType = "N", BuddyMsg = "0" });
+
+                    Assert.True(DispatcherPump.Until(() => sent == 2, TimeSpan.FromSeconds(20)), "not both sent");
+                    Assert.False(offThread, "a transfer called back off the UI thread");
+                    Assert.Equal(new[] { "801", "802" }, chat.ChatMessage.Keys.OrderBy(key => key));
+                    Assert.Empty(chat.FileTransferDic);
+                    ChatList.Instance().DicChat.Remove("77");
+                });
+            }
+            foreach (string path in paths)
+                File.Delete(path);
         }
     }
 }
