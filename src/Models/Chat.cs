@@ -150,11 +150,12 @@ namespace Messenger.Models
         }
 
         /// <summary>
-        /// The resource lookups run when the object is built, so Application.Current and both
+        /// The resource lookups run when the object is built, so Application.Current and these
         /// resources must exist by then.
         /// </summary>
         private readonly String _alarmHoverMessageOff = Application.Current.FindResource("STR_CHANGEUI_MENU3_OFF").ToString(); //"알림방 해제";
         private readonly String _alarmHoverMessageOn = Application.Current.FindResource("STR_CHANGEUI_MENU3_ON").ToString();//"알림방 설정";
+        private readonly String _downloadErrorMessage = Application.Current.FindResource("STR_DOWNLOADFAIL").ToString();
         ////알림방 설정 우무
         public bool IsAlarmRoom
         {
@@ -1632,9 +1633,9 @@ namespace Messenger.Models
 
         public void FileTransCallback(Protocol command, NetStatus status, MsgFile msgFile, int callbackIntData, String imageFormat)
         {
-            // A status other than NORMAL is only logged. No event fires and the transfer entries
-            // are left in place.
-            if ((int)status == (int)NetStatus.NORMAL)
+            // A status other than NORMAL is only logged, except for a failed download (an expired
+            // file, say), which ends as a finished one does; the room is told of it as of a cancel.
+            if ((int)status == (int)NetStatus.NORMAL || command.Equals(Protocol.DOWNLOAD_COMPLEATE))
             {
                 FileTransArgs arg = new FileTransArgs();
                 switch (command)
@@ -1659,6 +1660,8 @@ namespace Messenger.Models
                         break;
                     case Protocol.DOWNLOAD_COMPLEATE:
                         arg.Protocol = Protocol.DOWNLOAD_COMPLEATE;
+                        if ((int)status != (int)NetStatus.NORMAL)
+                            PostFileNotice(msgFile.Name + _downloadErrorMessage);
                         break;
                     case Protocol.IMAGE_CACHE:
                         arg.Protocol = Protocol.IMAGE_CACHE;
@@ -1748,35 +1751,15 @@ namespace Messenger.Models
             {
                 if(!bAll)
                 { 
-                    //파일업로드 캔슬시 파일정보를 chat message 로 변경
-                    ChatMessage message = new ChatMessage();
-
                     //Canceled message
                     if (file.Method == "upload")
                     {
-                        message.Message = file.Name + Application.Current.FindResource("STR_UPLOADCANCEL").ToString(); ;
+                        PostFileNotice(file.Name + Application.Current.FindResource("STR_UPLOADCANCEL").ToString());
                     }
                     else
                     {
-                        message.Message = file.Name + Application.Current.FindResource("STR_DOWNLOADCANCEL").ToString();
+                        PostFileNotice(file.Name + Application.Current.FindResource("STR_DOWNLOADCANCEL").ToString());
                     }
-
-                    message.SystemMsg = "1";
-                    message.AttachType = "F";
-                    message.MsgSeq = "N";
-                    message.UserSeq = Auth.Instance().UserSeq;
-                    message.RoomSeq = _roomSeq;
-                    // No server msgSeq: the view's read positions pass over it.
-                    message.MsgSeq = null;
-                    message.SentDate = DateTime.Today.Date.ToString("yyyy-MM-dd");
-                    message.SentTime = DateTime.Now.ToString("HH:mm");
-
-                    // The local cancel notice is keyed by a fresh dummy, so it cannot collide with
-                    // other local keys taken from the same counter.
-                    _chatMessages.Add((_dummy++).ToString(), message);
-                    NotifyArgs notifyArgs = new NotifyArgs();
-                    notifyArgs.ChatMessage = message;
-                    MsgNotifyEvent(this, notifyArgs);
                 }
 
                 //기존 Dic을 삭제
@@ -1795,6 +1778,32 @@ namespace Messenger.Models
                 // fileTransferDic에서 삭제
                 _fileTransferDic.Remove(msgSeq);
             }
+        }
+
+        /// <summary>
+        /// Posts a file's notice (a cancelled or failed transfer) into the room as a system message.
+        /// </summary>
+        private void PostFileNotice(string text)
+        {
+            //파일업로드 캔슬시 파일정보를 chat message 로 변경
+            ChatMessage message = new ChatMessage();
+            message.Message = text;
+            message.SystemMsg = "1";
+            message.AttachType = "F";
+            message.MsgSeq = "N";
+            message.UserSeq = Auth.Instance().UserSeq;
+            message.RoomSeq = _roomSeq;
+            // No server msgSeq: the view's read positions pass over it.
+            message.MsgSeq = null;
+            message.SentDate = DateTime.Today.Date.ToString("yyyy-MM-dd");
+            message.SentTime = DateTime.Now.ToString("HH:mm");
+
+            // The local notice is keyed by a fresh dummy, so it cannot collide with
+            // other local keys taken from the same counter.
+            _chatMessages.Add((_dummy++).ToString(), message);
+            NotifyArgs notifyArgs = new NotifyArgs();
+            notifyArgs.ChatMessage = message;
+            MsgNotifyEvent(this, notifyArgs);
         }
 
         public ChatMessage SystemMessage(MsgFile msgFile)

@@ -1229,7 +1229,10 @@ namespace Messenger.ViewModels
                             _chat.ImageCache(fileProgressArgs.MsgFile);
                             break;
                         case Networks.Protocol.DOWNLOAD_COMPLEATE:
-                            _saveFileInfo.WriteFileInfoData(_chat.RoomSeq, fileProgressArgs.MsgFile);
+                            // A failed download (Chat has told the room) is not recorded; its row
+                            // goes back to its buttons all the same.
+                            if (fileProgressArgs.MsgFile.DownloadComplete)
+                                _saveFileInfo.WriteFileInfoData(_chat.RoomSeq, fileProgressArgs.MsgFile);
                             _chatWindow.DownloadFileCompleted(fileProgressArgs.MsgFile);
                             break;
                         case Networks.Protocol.UPLOAD_PROGRESS:

@@ -40,6 +40,7 @@ namespace Messenger.Tests
             chat.FileTransferDic = new Dictionary<string, MsgFile>();
             chat.ImageMsgFileList = new List<MsgFile>();
             typeof(Chat).GetField("_msgFileTransferList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(chat, new Dictionary<string, MsgFileTransfer>());
+            typeof(Chat).GetField("_downloadErrorMessage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(chat, " download failed.");
             ChatList.Instance().DicChat.Remove(roomSeq);
             ChatList.Instance().Add(roomSeq, chat);
             return chat;
@@ -257,6 +258,37 @@ namespace Messenger.Tests
             }
             foreach (string path in paths)
                 File.Delete(path);
+        }
+
+        /// <summary>
+        /// A download that fails (an expired file: 404) ends its transfer: the room is told in a
+        /// notice, as of a cancel, and the window hears that the download ended, which puts its row
+        /// back to its buttons.
+        /// </summary>
+        [Fact]
+        public void Failed_download_is_told_in_the_room_and_ends_its_transfer()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+            using (new FakeServer(request => { throw new FakeStatusException(404, "expired"); }))
+            {
+                Chat chat = OpenRoom("77");
+                UiThread.Run(() =>
+                {
+                    DispatcherHelper.Initialize();
+                    List<ChatMessage> told = new List<ChatMessage>();
+                    List<Protocol> heard = new List<Protocol>();
+                    chat.MsgNotifyEvent = (sender, e) => told.Add(((NotifyArgs)e).ChatMessage);
+                    chat.FileTransEvent = (sender, e) => heard.Add(((FileTransArgs)e).Protocol);
+
+                    chat.FileTransfer(new MsgFile { MsgSeq = "640", FileSeq = "9002", Name = "report.txt", Path = path, Protocol = Protocol.DOWNLOAD });
+
+                    Assert.True(DispatcherPump.Until(() => heard.Contains(Protocol.DOWNLOAD_COMPLEATE), TimeSpan.FromSeconds(20)), "the download never ended");
+                    Assert.Equal("report.txt download failed.", told.Single().Message);
+                    Assert.Equal("1", told.Single().SystemMsg);
+                    Assert.Empty(chat.FileTransferDic);
+                    ChatList.Instance().DicChat.Remove("77");
+                });
+            }
         }
     }
 }
