@@ -699,6 +699,8 @@ namespace Messenger.ViewModels
                 {
           
                     ChatWindow chatWindow = new ChatWindow(_mainWindow, roomSeq, favorites, absoluteCreate, isSearch, searchMsgSeq, fileBoxMsgSeq, fileItemViewModel); 
+                    // Opened by a new message: the room is told read only as ChatWindowModel's first read says.
+                    chatWindow.BNotifyCreate = true;
 
                     if (Transport.Instance().IsConnect())
                     {
