@@ -1486,6 +1486,17 @@ namespace Messenger.ViewModels
         }
 
         /// <summary>
+        /// Leaves the room: the server is told, the room list is read again without it, and the
+        /// window closes (RemoveChat).
+        /// </summary>
+        public void EscapeRoom()
+        {
+            _chat.ReqRoomEscapeUser(_chat.RoomSeq, Auth.Instance().UserSeq);
+            ChatRoomList.Instance().ReqRoomList();
+            RemoveChat(_chat.RoomSeq);
+        }
+
+        /// <summary>
         /// Returns true when transfers are still running. The window then closes only from the
         /// confirm callback, which first cancels every transfer. The cancel callback leaves the
         /// window open.
