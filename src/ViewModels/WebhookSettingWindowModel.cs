@@ -48,6 +48,7 @@ namespace Messenger.ViewModels
             // Webhook is a singleton that appends every reply to WebhookInfos, so the previous
             // room's entries are dropped first.
             Webhook.Instance().GetIncommingWebhookEvent = OnGetIncommingWebhookEvent;
+            Webhook.Instance().SetIncommingWebhookEvent = OnSetIncommingWebhookEvent;
             Webhook.Instance().InitEmoticonList();
             Webhook.Instance().GetIncommingWebhookInfo(roomSeq);
         }
@@ -65,6 +66,24 @@ namespace Messenger.ViewModels
                     _webhookList.Add(new WebhookInfoViewModel { Key = info.Key, Name = info.Name, Image = info.Image });
                 }
                 ShowListOrEmpty();
+            }, DispatcherPriority.Normal);
+        }
+
+        /// <summary>
+        /// Raised on the request's worker thread when the server refuses a new webhook: the row
+        /// that the add box put in goes again (its key ends the address), and the user is told.
+        /// </summary>
+        private void OnSetIncommingWebhookEvent(object sender, EventArgs e)
+        {
+            string key = ((WebhookArgs)e).Url.Split('/').Last();
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                WebhookInfoViewModel item = _webhookList.FirstOrDefault(
+                    webhook => string.Equals(webhook.Key, key, StringComparison.OrdinalIgnoreCase));
+                if (item != null)
+                    _webhookList.Remove(item);
+                ShowListOrEmpty();
+                ConfirmBoxWindow.Show(_view, ResourceUtils.FindResource("STR_ERROR_ALARM"), ResourceUtils.FindResource("STR_WEBHOOK_SET_ERROR"), true);
             }, DispatcherPriority.Normal);
         }
 
