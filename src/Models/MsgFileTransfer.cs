@@ -35,9 +35,10 @@ namespace Messenger.Models
     /// Callbacks: UPLOAD_PROGRESS / DOWNLOAD_PROGRESS (percent), UPLOAD_COMPLEATE, UPLOAD_ERROR,
     /// DOWNLOAD_COMPLEATE (NO_ERROR, or ERROR when the download failed), IMAGE_CACHE /
     /// IMAGEPREVIEW_CACHE (for msgFile.BImagePreview) and IMAGE_CACHE_ERROR. UPLOAD_ERROR and
-    /// IMAGE_CACHE_ERROR come with NO_ERROR, since Chat passes on only status 0; a failed preview
-    /// fetch reports IMAGEPREVIEW_CACHE with the format "unknown", which the preview shows as an
-    /// error. A cancelled transfer reports nothing: its canceller has already cleaned up.
+    /// IMAGE_CACHE_ERROR come with NO_ERROR, since Chat passes on only status 0 (and a failed
+    /// download); a failed preview fetch reports IMAGEPREVIEW_CACHE with the format "unknown",
+    /// which the preview shows as an error. A cancelled transfer reports nothing: its canceller
+    /// has already cleaned up.
     /// </summary>
     public class MsgFileTransfer
     {
