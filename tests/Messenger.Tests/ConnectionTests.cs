@@ -199,7 +199,10 @@ namespace Messenger.Tests
                         // The next sign-in connects, and its socket drops (the server is gone).
                         Zookeeper.Instance().Host = deadHost;
                         transport.Connect();
-                        Assert.True(SpinWait.SpinUntil(() => drops > 0, TimeSpan.FromSeconds(10)), "the drop was not noticed");
+                        // The drop is announced before Reconnect drops the old socket and arms the timer,
+                        // so the wait is for the timer: the next Connect must not race that teardown.
+                        Assert.True(DispatcherPump.Until(() => transport._reconnectTimer.IsEnabled, TimeSpan.FromSeconds(10)), "the drop was not noticed");
+                        Assert.Equal(1, drops);
 
                         // An open ends the retry cycle, so no count is left for the other tests.
                         Zookeeper.Instance().Host = socket.Host;
