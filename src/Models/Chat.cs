@@ -441,7 +441,7 @@ namespace Messenger.Models
                 _totalSearchMsg = total;
                 _searchMessageDic.Clear();
             }
-            foreach (JObject data in result.OrderBy(item => item["msgSeq"].ToString()))
+            foreach (JObject data in result.OrderBy(item => Convert.ToUInt64(item["msgSeq"].ToString())))
             {
                 ChatMessage message = new ChatMessage();
                 message.RoomSeq = data["roomSeq"].ToString();
@@ -486,10 +486,10 @@ namespace Messenger.Models
             KeyValuePair<string, ChatMessage> searchMessage;
             if (bSearchUp)
             {
-                // Hits are ordered by key text but filtered by numeric value. The first match is
-                // the nearest hit above or below SearchMsg. SearchMsg must be set here, so this
+                // Hits are ordered and filtered by numeric value. The first match is the nearest
+                // hit above or below SearchMsg. SearchMsg must be set here, so this
                 // cannot run right after InitSearchData.
-                searchMessage = _searchMessageDic.OrderByDescending(p => p.Key)
+                searchMessage = _searchMessageDic.OrderByDescending(p => Convert.ToInt64(p.Key))
                     .FirstOrDefault(item => Convert.ToInt64(item.Key) < Convert.ToInt64(SearchMsg.MsgSeq));
 
                 //상위검색을 했을때 데이터가 없을 경우 무한스크롤.. 무한스크롤의 message seq는 0 = roomx 
@@ -505,7 +505,7 @@ namespace Messenger.Models
                 
             else
                 searchMessage =
-                    _searchMessageDic.OrderBy(p => p.Key)
+                    _searchMessageDic.OrderBy(p => Convert.ToInt64(p.Key))
                         .FirstOrDefault(item => Convert.ToInt64(item.Key) > Convert.ToInt64(SearchMsg.MsgSeq));
 
             if (searchMessage.Value != null)

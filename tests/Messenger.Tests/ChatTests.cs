@@ -80,13 +80,14 @@ namespace Messenger.Tests
         /// <summary>
         /// ChatWindowModel.SearchMessageGetData: the room, its first message and the text go to the
         /// search; the hits become the room's, the newest is the one shown and the loaded messages
-        /// make way for the page read around it (that REQRoomRead cannot be sent under Mono).
+        /// make way for the page read around it (that REQRoomRead cannot be sent under Mono). Hits are
+        /// ordered by number, also past a new digit.
         /// </summary>
         [Fact]
         public void Room_search_shows_the_newest_hit()
         {
             List<JObject> requests = new List<JObject>();
-            using (Server(requests, form => Hits(5, "610", "640")))
+            using (Server(requests, form => Hits(5, "1001", "995", "1003")))
             {
                 SignedIn();
                 Chat chat = OpenRoom("77");
@@ -101,8 +102,8 @@ namespace Messenger.Tests
                 Assert.Equal("500", (string)sent["firstMsgSeq"]);
                 Assert.Equal("lunch", (string)sent["message"]);
                 Assert.Null(sent["msgSeq"]);
-                Assert.Equal(new[] { "610", "640" }, chat.SearchMessageDic.Keys);
-                Assert.Equal("640", chat.SearchMsg.MsgSeq);
+                Assert.Equal(new[] { "995", "1001", "1003" }, chat.SearchMessageDic.Keys);
+                Assert.Equal("1003", chat.SearchMsg.MsgSeq);
                 Assert.Equal(5, chat.TotalSearchMsg);
                 Assert.True(chat.IsSearchRead);
                 Assert.Empty(chat.ChatMessage);
