@@ -53,6 +53,16 @@ namespace Messenger.Tests
             return "{\"code\":\"0000\",\"result\":{\"host\":\"" + host + "\"}}";
         }
 
+        /// <summary>A loopback host:port on which nothing listens any more.</summary>
+        private static string DeadHost()
+        {
+            TcpListener dead = new TcpListener(IPAddress.Loopback, 0);
+            dead.Start();
+            string host = "127.0.0.1:" + ((IPEndPoint)dead.LocalEndpoint).Port;
+            dead.Stop();
+            return host;
+        }
+
         /// <summary>Logs out (WebSocketClose) and waits until the client has really closed its socket.</summary>
         private static void LogOut(FakeSocketServer socket)
         {
@@ -109,10 +119,7 @@ namespace Messenger.Tests
         [Fact]
         public void Drop_reconnects_through_a_new_lookup()
         {
-            TcpListener dead = new TcpListener(IPAddress.Loopback, 0);
-            dead.Start();
-            string deadHost = "127.0.0.1:" + ((IPEndPoint)dead.LocalEndpoint).Port;
-            dead.Stop();
+            string deadHost = DeadHost();
             int lookups = 0;
             using (FakeSocketServer socket = new FakeSocketServer())
             using (Lookup(args => Host(Interlocked.Increment(ref lookups) == 1 ? deadHost : socket.Host)))
@@ -170,10 +177,7 @@ namespace Messenger.Tests
         [Fact]
         public void After_a_sign_out_the_next_session_reconnects_on_a_drop()
         {
-            TcpListener dead = new TcpListener(IPAddress.Loopback, 0);
-            dead.Start();
-            string deadHost = "127.0.0.1:" + ((IPEndPoint)dead.LocalEndpoint).Port;
-            dead.Stop();
+            string deadHost = DeadHost();
             using (FakeSocketServer socket = new FakeSocketServer())
             using (new FakeServer(request => ""))   // trusts the test certificate
             {
