@@ -169,7 +169,7 @@ namespace Messenger.Commons.Utils
                         bfSize = bitMapFileSize,
                         bfReserved1 = 0,
                         bfReserved2 = 0,
-                        bfOffBits = totalHeaderSize + headerStructSize + (bitMapInfoHeader.biClrUsed * 4)
+                        bfOffBits = totalHeaderSize + headerStructSize + GetColorTableSize(bitMapInfoHeader)
                     });
 
                 using (MemoryStream finalBitMapBytes = new MemoryStream())
@@ -183,6 +183,20 @@ namespace Messenger.Commons.Utils
                 }
             }
             return result;
+        }
+
+        private static int GetColorTableSize(BITMAPINFOHEADER header)
+        {
+            int colors = header.biClrUsed;
+
+            if (colors == 0 && header.biBitCount > 0 && header.biBitCount <= 8)
+            {
+                colors = 1 << header.biBitCount;
+            }
+
+            int masks = (header.biSize == 40 && header.biCompression == 3) ? 12 : 0;
+
+            return masks + (colors * 4);
         }
 
         /// <summary>
