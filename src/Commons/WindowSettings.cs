@@ -315,10 +315,10 @@ namespace Messenger.Commons
                     break;
             }
 
-            // Only a base value above 0 overrides the stored one. A base of 0 or below uses the
+            // Any base value other than 0 overrides the stored one. A base of 0 uses the
             // stored value, or 0 when nothing is stored.
-            var left = baseLeft > 0 ? baseLeft : StringUtils.ToDouble(bLeft);
-            var top = baseTop > 0 ? baseTop : StringUtils.ToDouble(bTop);
+            var left = baseLeft != 0 ? baseLeft : StringUtils.ToDouble(bLeft);
+            var top = baseTop != 0 ? baseTop : StringUtils.ToDouble(bTop);
 
             // Docking runs before the screen clamp, so the clamp sees the docked position.
             AdjustLocationByParentWindow(ref left, ref top);
@@ -500,7 +500,7 @@ namespace Messenger.Commons
             {
                 case WindowSettingsDockLocation.Top:
                     left = _parentSetting.Left;
-                    top = (_parentSetting.Top - _parentSetting.Height);
+                    top = (_parentSetting.Top - Height);
                     return;
                 case WindowSettingsDockLocation.Bottom:
                     left = _parentSetting.Left;
