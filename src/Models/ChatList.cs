@@ -100,8 +100,8 @@ namespace Messenger.Models
             Chat chat = null;
             if (_dicChat.TryGetValue(dummyKey, out chat))
             {
-                _dicChat.Add(roomSeq, chat);
                 _dicChat.Remove(dummyKey);    
+                Add(roomSeq, chat);
             }
             return chat;
         }
