@@ -104,7 +104,7 @@ namespace Messenger.Models
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += DoWork;
             worker.RunWorkerCompleted += handler;
-            worker.RunWorkerAsync(this.CommuteStatus);
+            worker.RunWorkerAsync(timeStamp);
         }
 
         /// <summary>
@@ -223,9 +223,9 @@ namespace Messenger.Models
 
         private void DoWork(object sender, DoWorkEventArgs e)
         {
-            // This reads the stored CommuteStatus rather than e.Argument and always stamps the
-            // current time.
-            e.Result = GetDataSync(this.CommuteStatus);
+            // This reads the stored CommuteStatus and takes the optional timestamp from
+            // e.Argument.
+            e.Result = GetDataSync(this.CommuteStatus, Int32.MinValue, (DateTime?)e.Argument);
         }
 
         #endregion
