@@ -113,8 +113,8 @@ namespace Messenger.Models
 
         /// <summary>
         /// When Ishid is set, returns the registry default group if it is one of the roots,
-        /// otherwise the root at key 0. Without Ishid, always returns the root at key 0. Returns
-        /// "nogroup" when there are no roots.
+        /// otherwise the root at the lowest key. Without Ishid, always returns the root at the
+        /// lowest key. Returns "nogroup" when there are no roots.
         /// </summary>
         public string SelectedGroupId()
         {
@@ -128,16 +128,16 @@ namespace Messenger.Models
                 }
                 else if (_rootGroupIdDic.Count > 0)
                 {
-                    Logger.Info(_rootGroupIdDic[0]);
-                    return _rootGroupIdDic[0];
+                    Logger.Info(_rootGroupIdDic[_rootGroupIdDic.Keys.Min()]);
+                    return _rootGroupIdDic[_rootGroupIdDic.Keys.Min()];
                 }
             }
             else
             {
                 if (_rootGroupIdDic.Count > 0)
                 {
-                    Logger.Info(_rootGroupIdDic[0]);
-                    return _rootGroupIdDic[0];
+                    Logger.Info(_rootGroupIdDic[_rootGroupIdDic.Keys.Min()]);
+                    return _rootGroupIdDic[_rootGroupIdDic.Keys.Min()];
                 }
             }
 
@@ -1051,18 +1051,18 @@ namespace Messenger.Models
 
             if (groupInfos.Type == JTokenType.Object)
             {
-                Organization checkOrg = _organizations.Find(org => (org.BasicInfoNo != null && org.BasicInfoNo.Equals(groupInfos["basic_info_no"].ToString())));
+                Organization checkOrg = _organizations.Find(org => (org.BasicInfoNo != null && org.BasicInfoNo.Equals((groupInfos["basic_info_no"] != null) ? groupInfos["basic_info_no"].ToString() : "")));
                 if (checkOrg == null)
                 {
-                    // New roots take key Count + 1. Example: with keys 0 and 1 present, a new root
-                    // gets key 3.
-                    AddOrganization(_rootGroupIdDic.Count + 1, groupInfos);
+                    // New roots take the key after the largest one in use. Example: with keys 0
+                    // and 1 present, a new root gets key 2.
+                    AddOrganization(_rootGroupIdDic.Keys.DefaultIfEmpty(-1).Max() + 1, groupInfos);
                     bRefresh = true;
                 }
 
                 // ToList() takes a snapshot so _organizations can be modified inside the loop.
                 _organizations.ToList().ForEach(org => {
-                    if (org.BasicInfoNo != null && !groupInfos["basic_info_no"].ToString().Equals(org.BasicInfoNo))
+                    if (org.BasicInfoNo != null && !((groupInfos["basic_info_no"] != null) ? groupInfos["basic_info_no"].ToString() : "").Equals(org.BasicInfoNo))
                     {
                         _organizations.Remove(org);
                         KeyValuePair<int, string> removeRoot = _rootGroupIdDic.FirstOrDefault(root => root.Value.Equals(org.Id));
@@ -1078,10 +1078,10 @@ namespace Messenger.Models
             {
                 foreach (JToken groupInfo in groupInfos)
                 {
-                    Organization checkOrg = _organizations.Find(org => (org.BasicInfoNo != null && org.BasicInfoNo.Equals(groupInfo["basic_info_no"].ToString())));
+                    Organization checkOrg = _organizations.Find(org => (org.BasicInfoNo != null && org.BasicInfoNo.Equals((groupInfo["basic_info_no"] != null) ? groupInfo["basic_info_no"].ToString() : "")));
                     if (checkOrg == null)
                     {
-                        AddOrganization(_rootGroupIdDic.Count + 1, groupInfo);
+                        AddOrganization(_rootGroupIdDic.Keys.DefaultIfEmpty(-1).Max() + 1, groupInfo);
                         bRefresh = true;
                     }
                 }
@@ -1093,7 +1093,7 @@ namespace Messenger.Models
                         bool bRemove = true;
                         foreach (JObject groupInfo in groupInfos)
                         {
-                            if (groupInfo["basic_info_no"].ToString().Equals(org.BasicInfoNo))
+                            if (((groupInfo["basic_info_no"] != null) ? groupInfo["basic_info_no"].ToString() : "").Equals(org.BasicInfoNo))
                             {
                                 bRemove = false;
                             }
@@ -1249,6 +1249,7 @@ namespace Messenger.Models
                                     else if (groupInfo != null)
                                     {
                                         isIncludeOffice = false;
+                                        userCount = 0;
                                         foreach (JToken groupInfoData in groupInfo)
                                         {
                                             JProperty groupInfoDataProperty = groupInfoData as JProperty;
@@ -1404,6 +1405,7 @@ namespace Messenger.Models
             {
                 bool newGroup = false;
                 Group changeGroup = null;
+                groupCount = 0;
                 foreach (var data in group)
                 {
                     if (data.Key == "name")
