@@ -221,7 +221,8 @@ namespace Messenger.Models
                 WidthStartPosition = SaveRegistry("SETTINGS", "WidthStartPoint", mainPoint.X) as String;
             }
             bool bWSP_Change = false;
-            if(mainPoint.X != Convert.ToInt32(WidthStartPosition))
+            double storedStartX;
+            if(!Double.TryParse(WidthStartPosition, out storedStartX) || mainPoint.X != storedStartX)
             {
                 bWSP_Change = true;
                 WidthStartPosition = SaveRegistry("SETTINGS", "WidthStartPoint", mainPoint.X) as String;
@@ -298,7 +299,7 @@ namespace Messenger.Models
                     di.Create();
                 }
             }
-            catch(ApplicationException ae)
+            catch(Exception ae)
             {
                 Logger.Error(ae.Message.ToString());
                 this.ChatSavePath = "";
