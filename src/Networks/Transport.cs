@@ -322,7 +322,7 @@ namespace Messenger.Networks
 
                     // A RoomSeq of "0" means the group has no chat room, so only the tree is
                     // updated.
-                    if (!cArgs.RoomSeq.Equals("0"))
+                    if (cArgs.RoomSeq != null && !cArgs.RoomSeq.Equals("0"))
                         OrgGroupRoomEvent(this, cArgs);
 
                     break;
@@ -343,7 +343,7 @@ namespace Messenger.Networks
                     // When the current user is the one removed from a group with a room, the tree
                     // and room lists are updated. Any other removal goes to the open chat window,
                     // if there is one.
-                    if (!dArgs.RoomSeq.Equals("0") && dArgs.UserSeq != null && dArgs.UserSeq.Equals(Auth.Instance().UserSeq))
+                    if (dArgs.RoomSeq != null && !dArgs.RoomSeq.Equals("0") && dArgs.UserSeq != null && dArgs.UserSeq.Equals(Auth.Instance().UserSeq))
                     {
                         OrgGroupTreeEvent(this, dArgs);
                         OrgGroupRoomEvent(this, dArgs);
