@@ -93,6 +93,7 @@ namespace Messenger.Resources.Control
             }
             else
             {
+                attachFilePanel.Visibility = System.Windows.Visibility.Visible;
                 fileCount.Text = count.ToString();
             }
         }
