@@ -293,71 +293,71 @@ namespace Messenger.Resources.Control
         /// </summary>
         protected void OnNormalImageSourceChanged(object oldValue, object newValue)
         {
-            NormalImageSource = newValue as ImageSource;
+            SetCurrentValue(NormalImageSourceProperty, newValue as ImageSource);
         }
 
         protected void OnPressedImageSourceChanged(object oldValue, object newValue)
         {
-            PressedImageSource = newValue as ImageSource;
+            SetCurrentValue(PressedImageSourceProperty, newValue as ImageSource);
         }
 
         protected void OnOverImageSourceChanged(object oldValue, object newValue)
         {
-            OverImageSource = newValue as ImageSource;
+            SetCurrentValue(OverImageSourceProperty, newValue as ImageSource);
         }
 
         protected void OnEnabledImageSourceChanged(object oldValue, object newValue)
         {
-            EnabledImageSource = newValue as ImageSource;
+            SetCurrentValue(EnabledImageSourceProperty, newValue as ImageSource);
         }
 
         protected void OnImageStretchChanged(object oldValue, object newValue)
         {
             // The unboxing cast cannot fail because WPF only stores values of the registered type,
             // and Stretch is a value type with a non-null default.
-            ImageStretch = (Stretch) newValue;
+            SetCurrentValue(ImageStretchProperty, (Stretch) newValue);
         }
 
         private void OnImageWidthChanged(object oldValue, object newValue)
         {
             // As with Stretch, the registered int type guarantees newValue is a boxed int, so the
             // cast does not throw.
-            ImageWidth = (int) newValue;
+            SetCurrentValue(ImageWidthProperty, (int) newValue);
         }
 
         private void OnImageHeightChanged(object oldValue, object newValue)
         {
-            ImageHeight = (int) newValue;
+            SetCurrentValue(ImageHeightProperty, (int) newValue);
         }
         private void OnOverTextColorChanged(object oldValue, object newValue)
         {
             // A string cast of null yields null, so clearing a colour passes through without an
             // exception.
-            OverTextColor = (string) newValue;
+            SetCurrentValue(OverTextColorProperty, (string) newValue);
         }
 
         private void OnPressedTextColorChanged(object oldValue, object newValue)
         {
-            PressedTextColor = (string) newValue;
+            SetCurrentValue(PressedTextColorProperty, (string) newValue);
         }
 
         private void OnNormalTextColorChanged(object oldValue, object newValue)
         {
-            NormalTextColor = (string) newValue;
+            SetCurrentValue(NormalTextColorProperty, (string) newValue);
         }
         private void OnTextDockChanged(object oldValue, object newValue)
         {
             // Dock is an enum with a non-null default, so newValue is always a boxed Dock here.
-            TextDock = (Dock)newValue;
+            SetCurrentValue(TextDockProperty, (Dock)newValue);
         }
         private void OnImageMarginChanged(object oldValue, object newValue)
         {
-            ImageMargin = (string) newValue;
+            SetCurrentValue(ImageMarginProperty, (string) newValue);
         }
         private void OnBackgroundChanged(object oldValue, object newValue)
         {
             // Color is a struct, so newValue is never null and always has the registered type.
-            BackgroundColor = (Color) newValue;
+            SetCurrentValue(BackgroundColorProperty, (Color) newValue);
         }
     }
 }
