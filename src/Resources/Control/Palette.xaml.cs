@@ -390,12 +390,12 @@ namespace Messenger.Resources.Control
         }
 
         /// <summary>
-        /// Flips rather than follows focus: every gain and every loss of keyboard focus inside the
-        /// control toggles the popup.
+        /// Every gain of keyboard focus inside the control toggles the popup; every loss of it
+        /// closes the popup.
         /// </summary>
         private void Uc_IsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            IsPopup = !IsPopup;
+            IsPopup = (bool)e.NewValue ? !IsPopup : false;
         }
         #endregion
     }
