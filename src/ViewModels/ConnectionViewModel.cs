@@ -131,7 +131,7 @@ namespace Messenger.ViewModels
         {
             string launcherPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), this._view.FindResource("STR_FOLDER_UPDATE") as string, this._view.FindResource("STR_UPDATE_FILE") as string);
 
-            if (File.Exists(launcherPath))
+            if (e.Error == null && !e.Cancelled && File.Exists(launcherPath))
             {
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.Verb = "open";
