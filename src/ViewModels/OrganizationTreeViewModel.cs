@@ -926,6 +926,7 @@ namespace Messenger.ViewModels
                     case "GroupSettingWebNotify":
                         {
                             GroupViewModel group = FindMyGroupViewModel(receivedArgs.GroupInfoNo);
+                            if (group == null) break;
                             // Only fields present in the notice overwrite the room's values.
                             if (receivedArgs.GroupName != null)
                                 group.Name = receivedArgs.GroupName;
@@ -1260,10 +1261,10 @@ namespace Messenger.ViewModels
                                 }
                             }
 
-                            if (!OrgFavoritesList.Instance().UserFavoritesMap.ContainsKey(user.UserSeq))
+                            if (user != null && !OrgFavoritesList.Instance().UserFavoritesMap.ContainsKey(user.UserSeq))
                                 OrgFavoritesList.Instance().UserFavoritesMap.Add(user.UserSeq, user);
 
-                            if (!OrgFavoritesList.Instance().FriendUserMap.ContainsKey(user.UserSeq))
+                            if (user != null && !OrgFavoritesList.Instance().FriendUserMap.ContainsKey(user.UserSeq))
                                 OrgFavoritesList.Instance().FriendUserMap.Add(user.UserSeq, user);
 
                             parentSource = parent;
