@@ -99,6 +99,10 @@ namespace Messenger.ViewModels
             // Result blocks the calling thread until the server answers. Each PaperType change,
             // and the constructor, waits on this call.
             JObject returnValue = this._paperService.CheckPaperBackup("", value).Result;
+            if (returnValue?["resultCode"] == null)
+            {
+                return PaperBackupResultCode.ERROR;
+            }
 
             string resultCode = returnValue["resultCode"].ToString();
             PaperBackupResultCode retCode;
@@ -556,10 +560,6 @@ namespace Messenger.ViewModels
         {
             // The server backup is expired first, then the button text is refreshed from the new
             // status.
-            this.BackupPage = BackupPage.Setting;
-            this.CheckAndDeleteBackup(this.PaperType);
-            this.PaperTypechanged(this.PaperType);
-
             this._backupDonloadWorker.CancelAsync();
             // The worker's completion is posted back to this thread, and IsBusy clears only when
             // that runs. The loop pumps messages so the wait can end.
@@ -567,6 +567,10 @@ namespace Messenger.ViewModels
             {
                 System.Windows.Forms.Application.DoEvents();
             }
+
+            this.BackupPage = BackupPage.Setting;
+            this.CheckAndDeleteBackup(this.PaperType);
+            this.PaperTypechanged(this.PaperType);
         }
         /// <summary>
         /// With no known backup number, this asks the server for every backup of the type and
@@ -607,6 +611,7 @@ namespace Messenger.ViewModels
             else
             {
                 JObject expireResult = this._paperService.ExpireBackup(this._backupFile.BackupInfoNo);
+                this._backupFile = null;
             }
         }
         public string _backupComplateTitle;
@@ -824,6 +829,12 @@ namespace Messenger.ViewModels
 
         private void BackupDownloadCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                Logger.Error("Backup request failed: " + e.Error.Message);
+                this.BackupPage = BackupPage.Setting;
+                return;
+            }
             // A null file means no backup was found, so the Downloading page stays. A cancelled
             // run leaves _backupFile as it was before.
             if (this._backupFile == null)
