@@ -89,16 +89,33 @@ namespace Messenger.ViewModels
                 {
                     try
                     {
-                        // The window is released and closed right after this request starts,
-                        // without waiting for it. The catch covers only starting the request,
-                        // because errors inside the continuations stay on their tasks.
+                        // The window is released and closed only after the send succeeds. On a
+                        // failure it stays open with its draft, and Send is enabled again.
+                        IsSendButtonEnabled = false;
                         PaperService
                             .SendPaperAsync(SendTitle, SendContent, _uploadSerial, GetReceivers())
                             .ContinueWith(p => {
-                                JObject result = p.Result;
-                                // The send response must carry result.sender_memo_user_content_no.
-                                // It is used to fetch the new note for the list.
-                                string sender_memo_user_content_no = result["result"]["sender_memo_user_content_no"].ToString();
+                                string sender_memo_user_content_no;
+                                try
+                                {
+                                    JObject result = p.Result;
+                                    // The send response must carry result.sender_memo_user_content_no.
+                                    // It is used to fetch the new note for the list.
+                                    sender_memo_user_content_no = result["result"]["sender_memo_user_content_no"].ToString();
+                                }
+                                catch (Exception ex)
+                                {
+                                    Logger.Error(ex);
+                                    ConfirmBoxWindow.Show(GlobalFunc.FindWindow(this), ResourceUtils.FindResource("STR_ERROR_ALARM"),
+                                        ResourceUtils.FindResource("STR_PAPER_SEND_ERROR"), true, false);
+                                    CheckSendButtonEnabled();
+                                    return;
+                                }
+
+                                // The kept draft is dropped before closing, so a sent note is not offered
+                                // again as a draft.
+                                ReleaseSendingPaperDataToMainWindow();
+                                GlobalFunc.CloseWindow(this);
 
                                 List<PaperViewModel> datacontexts = GlobalFunc.FindDataContextsOnWindows<PaperViewModel>();
                                 if (datacontexts != null && datacontexts.Count > 0)
@@ -106,6 +123,11 @@ namespace Messenger.ViewModels
                                     // Only the first open note list is updated.
                                     PaperViewModel paperDataContext = datacontexts.First();
                                     PaperService.DetailPaperAsync(sender_memo_user_content_no).ContinueWith(detailTask => {
+                                        if (detailTask.IsFaulted || detailTask.IsCanceled)
+                                        {
+                                            Logger.Error(detailTask.Exception);
+                                            return;
+                                        }
                                         Paper paper = detailTask.Result;
                                         // A sent note shows only in the Send or All lists. The
                                         // count and the list entry are each gated by the list's
@@ -124,15 +146,11 @@ namespace Messenger.ViewModels
                                 }
 
                             }, TaskScheduler.FromCurrentSynchronizationContext());
-
-                        // The kept draft is dropped before closing, so a sent note is not offered
-                        // again as a draft.
-                        ReleaseSendingPaperDataToMainWindow();
-                        GlobalFunc.CloseWindow(this);
                     }
                     catch (Exception e)
                     {
                         Logger.Error(e);
+                        CheckSendButtonEnabled();
                     }
                 }
             }));
@@ -608,6 +626,13 @@ namespace Messenger.ViewModels
         private void AttachFileUploadCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsUploadPopupOpen = false;
+
+            if (e.Error != null)
+            {
+                Logger.Error(e.Error);
+                ConfirmBoxWindow.Show(GlobalFunc.FindWindow(this), ResourceUtils.FindResource("STR_ERROR_ALARM"),
+                    ResourceUtils.FindResource("STR_UPLOAD_FILETRANS_ERROR"), true, false);
+            }
 
             CheckSendButtonEnabled();
         }
