@@ -193,6 +193,7 @@ namespace Messenger.Views
                     _tempFavoritesList.Add(temp);
                 }
             }
+            _tempFavoritesList = _tempFavoritesList.OrderBy(item => item.FavoriteNum).ToList();
         }
         /// <summary>
         /// 언어변경 버튼 텍스트 수정
@@ -667,7 +668,7 @@ namespace Messenger.Views
 
             int favoriteNum = 1;
             _addedFavoritesList.Clear();
-            // Sorting by the old FavoriteNum keeps slot order, and the numbers are then reassigned
+            // _tempFavoritesList is kept in slot order, and the numbers are then reassigned
             // without gaps, e.g. 1, 3, 4 become 1, 2, 3.
             _tempFavoritesList.OrderBy(item => item.FavoriteNum).ToList().ForEach(addFavorite =>
             {
