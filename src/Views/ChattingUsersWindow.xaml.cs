@@ -12,12 +12,15 @@ namespace Messenger.Views
     {
 		public event EventHandler CloseEvent;
 
+        private bool isClosing;
+
         public ChattingUsersWindow(ObservableCollection<UserViewModel> chatUsersInfoViewModel)
         {
             this.InitializeComponent();
             // The ListBox binds to this collection itself.
             this.DataContext = chatUsersInfoViewModel;
 
+            Closing += (s, a) => isClosing = true;
             Closed += ClosedWindow;
             ShowInTaskbar = false;
         }
@@ -48,6 +51,10 @@ namespace Messenger.Views
         {
             // Hiding rather than closing keeps the window reusable, but Closed never fires, so
             // this repeats its owner restore and notification.
+            if (isClosing)
+            {
+                return;
+            }
             this.Visibility = Visibility.Collapsed;
             Owner.Opacity = 1.0;
             CloseEvent(this, new EventArgs());
