@@ -71,11 +71,14 @@ namespace Messenger.Views
 			{
 				this.CloseBtn.Click += close;
 			}
-			// When type is true, cancel may be null; adding a null handler with += leaves Click
+			// When type is true, cancel may be null; a null handler is not added, leaving Click
 			// unchanged.
 			if (type)
 			{
-				this.CancelBtn.Click += cancel;
+				if (cancel != null)
+				{
+					this.CancelBtn.Click += cancel;
+				}
 			}
 			else
 			{
