@@ -300,9 +300,9 @@ namespace Messenger.Views
         {
             foreach (EmoticonCategoryViewModel item in _checkList)
             {
-                // Types 2, 3, 10 and 13 keep their items on delete. Every checked pack still moves
+                // Types 1, 2, 3, 10 and 13 keep their items on delete. Every checked pack still moves
                 // to the download list.
-                if (!item.Type.Equals("2") && !item.Type.Equals("3") && !item.Type.Equals("10") && !item.Type.Equals("13"))
+                if (!item.Type.Equals("1") && !item.Type.Equals("2") && !item.Type.Equals("3") && !item.Type.Equals("10") && !item.Type.Equals("13"))
                 {
                     EmoticonList.Instance().DeleteEmoticonItem(item.Type);
                 }
