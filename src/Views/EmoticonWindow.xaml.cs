@@ -173,7 +173,7 @@ namespace Messenger.Views
 
 				// If the saved category got no tab, the second tab is checked, or the first when
 				// only one exists. That choice is stored as the new selection.
-				if (nbFlag == false)
+				if (nbFlag == false && CategoryPanel.Children.Count > 0)
 				{
 					if (CategoryPanel.Children.Count == 1)
 					{
