@@ -188,7 +188,7 @@ namespace Messenger.Views
         {
             // Layout is rerun only while the left button is held, that is, during a drag. Moves
             // made in code with the button up do not trigger it. Every new place is kept.
-            if (Mouse.LeftButton == MouseButtonState.Pressed)
+            if (Bound != null && Mouse.LeftButton == MouseButtonState.Pressed)
                 UpdateUI();
             SaveRegistry();
         }
