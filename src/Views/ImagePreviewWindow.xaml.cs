@@ -886,7 +886,7 @@ namespace Messenger.Views
             myScaleTransform.ScaleX = 1;
             myScaleTransform.ScaleY = 1;
 
-            if (SizeBtn.NormalImageSource.Equals(this.FindResource("BTN_SIZE_N")))
+            if (SizeBtn.NormalImageSource.Equals(this.FindResource("IMAGE_ORIGINSIZE_BTN_N")))
             {
                 PreviewImage.Width = Double.NaN;
                 PreviewImage.Height = Double.NaN;
@@ -923,7 +923,7 @@ namespace Messenger.Views
 
             if (ZoomSlider.Value == 1)
             {
-                if (SizeBtn.NormalImageSource.Equals(this.FindResource("BTN_SIZE_N")))
+                if (SizeBtn.NormalImageSource.Equals(this.FindResource("IMAGE_ORIGINSIZE_BTN_N")))
                 {
                     PreviewImageScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
                     PreviewImageScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
