@@ -227,6 +227,7 @@ namespace Messenger.Views
                 IList selectedItem = listBox.SelectedItems;
                 if (selectedItem.Count > 0)
                 {
+                    addItemsRoot.Clear();
                     foreach (InvitationUserViewModel inviteSelectedUser in selectedItem)
                     {
                         addItemsRoot.Add(inviteSelectedUser);
