@@ -597,7 +597,7 @@ namespace Messenger.Views
                 {
                     // Users already in the target list are left out of the request but are still
                     // passed to AddTempOrgFavoritesItem.
-                    if (!groupTreeViewItemList.Exists(member => ((UserViewModel)member).UserSeq.Contains(userViewModel.UserSeq)))
+                    if (!groupTreeViewItemList.Exists(member => ((UserViewModel)member).UserSeq.Equals(userViewModel.UserSeq)))
                     {
                         members.Add(userViewModel.UserSeq);
                     }
@@ -1234,10 +1234,10 @@ namespace Messenger.Views
         private void OnCallRenameGroup(object sender, RoutedEventArgs e)
         {
             CheckSelectedItem();
-            // Only a single selected group that is not an office or buddy group can be renamed,
-            // and only when no users are selected.
+            // Only a single selected favourites list can be renamed, and only when no users are
+            // selected.
             if (!_selectMulti && !_inOfficeUser && !_inMemberUser && !_inBuddyMemberUser
-                && !_inBuddyUser && !_inOfficeGroup && !_inBuddyGroup)
+                && !_inBuddyUser && !_inOfficeGroup && !_inBuddyGroup && _inFavoritesGorup)
             {
                 if (_selectedItems.Count == 1 && _selectedItems.ElementAt(0) is GroupViewModel)
                 {
@@ -1845,7 +1845,7 @@ namespace Messenger.Views
                             {
                                 // A UserSeq selected more than once cannot be moved unambiguously,
                                 // so it is skipped and reported once after the loop.
-                                int selectCount = _selectedItems.Count(selectItem => ((UserViewModel)selectItem).UserSeq.Equals(userViewModel.UserSeq));
+                                int selectCount = _selectedItems.Count(selectItem => selectItem is UserViewModel && ((UserViewModel)selectItem).UserSeq.Equals(userViewModel.UserSeq));
 
                                 if (selectCount < 2)
                                 {
@@ -1961,7 +1961,7 @@ namespace Messenger.Views
                     e.Handled = true;
                 }
             }
-            else
+            else if (!(e.OriginalSource is TextBox))
             {
                 foreach (KeyGesture gest in gests.Keys)
                 {
