@@ -104,7 +104,8 @@ namespace Messenger.Views
                 TreeViewItem childTVI = (TreeViewItem)parent.ItemContainerGenerator.ContainerFromItem(child);
                 logicalCollection.Add(childTVI);
 
-                GetLogicalChildCollection(childTVI, logicalCollection);
+                if (childTVI != null)
+                    GetLogicalChildCollection(childTVI, logicalCollection);
             }
 
             return logicalCollection;
@@ -453,9 +454,9 @@ namespace Messenger.Views
                 // 중복되지 않으면 이동할 배열에 추가
                 if (_selectedItems.Count(item => ((UserViewModel)item).UserSeq.Equals(selectedItem.UserSeq)) < 2)
                 {
-                    // The user is left out of the request when a target member's UserSeq contains
+                    // The user is left out of the request when a target member's UserSeq matches
                     // this one's. It is still passed to AddTempOrgFavoritesItem.
-                    if (!targetGroupMember.Exists(member => ((UserViewModel)member).UserSeq.Contains(selectedItem.UserSeq)))
+                    if (!targetGroupMember.Exists(member => ((UserViewModel)member).UserSeq.Equals(selectedItem.UserSeq)))
                         tempArr.Add(selectedItem.UserSeq);
 
                     _organizationViewModel.AddTempOrgFavoritesItem(selectedItem);
@@ -1341,7 +1342,7 @@ namespace Messenger.Views
                             {
                                 // A user present more than once in the selection is not moved, for
                                 // the same reason as in MoveUser.
-                                if (_selectedItems.Count(selectItem => ((UserViewModel)selectItem).UserSeq.Equals(userViewModel.UserSeq)) < 2)
+                                if (_selectedItems.Count(selectItem => selectItem is UserViewModel && ((UserViewModel)selectItem).UserSeq.Equals(userViewModel.UserSeq)) < 2)
                                 {
                                     // 이동
                                     MoveUser(targetViewModel, userViewModel);
