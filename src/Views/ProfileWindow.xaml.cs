@@ -56,8 +56,8 @@ namespace Messenger.Views
 
             // Snapshot of the values at open, compared on confirm so unchanged fields are not
             // resent.
-            _tempStatus = user.Status;
-            _tempTalk = user.Talk;
+            _tempStatus = user != null ? user.Status : UserStatus.OFFLINE;
+            _tempTalk = user != null ? user.Talk : string.Empty;
             _filePath = "";
             _changePhoto = false;
             DataContext = _profileViewModel; 
