@@ -614,6 +614,10 @@ namespace Messenger.Views
         {
             // Every close path goes through here, including Escape, CB_Close and the system close,
             // so the position is always offered for saving.
+            if (_LoadTimer.IsEnabled == true)
+            {
+                _LoadTimer.Stop();
+            }
             this.CallClose();
         }
 
