@@ -147,6 +147,7 @@ namespace Messenger.Tests
         public void Organization_change_after_sign_in_is_merged_for_the_tree()
         {
             string reply = OrgList;
+            EventHandler refreshed = delegate { };
             using (Server(request => reply))
             {
                 SignedIn();
@@ -174,9 +175,31 @@ namespace Messenger.Tests
                     Assert.Equal(1, added.Order);
                     Assert.Equal("E4", UserOf("7004").No);
                     Assert.Empty(Office.Instance().MoveMemberList);
+
+                    // The head office leaves and a plant joins (the tree view model's refresh stands
+                    // in here): Lab's Ops and the plant hold groups but no users of their own.
+                    Office.Instance().RefreshOrgViewModelEvent += refreshed;
+                    reply = @"{'data':[{'result':'TRUE','treeinfo_key':'t3','userinfo_key':'u1','treeinfo':{'groupinfos':[
+                      {'id':'lab','basic_info_no':'200','name':'Lab',
+                       'users':[{'id':'lee','user_no':'7003','no':'E3','name':'Lee','pos':'Engineer','adm':'N'}],
+                       'groups':[{'name':'Rigs','users':[{'id':'cho','user_no':'7005','no':'E5','name':'Cho','pos':'Staff','adm':'N'}]},
+                         {'name':'Ops','groups':[{'name':'Night','users':[{'id':'han','user_no':'7006','no':'E6','name':'Han','pos':'Staff','adm':'N'}]}]}]},
+                      {'id':'plant','basic_info_no':'300','name':'Plant','groups':[{'name':'Line','users':[]}]}]}}]}";
+                    Assert.Equal(NetStatus.CHECK_ORG, Wait.For(handler => Office.Instance().GetData(handler)).Status);
+                    Assert.Equal(new[] { "Lab", "Plant" }, Office.Instance().Organizations.Select(root => root.Name));
+                    Assert.Equal("lab", Office.Instance().SelectedGroupId());
+                    Group lab = (Group)Office.Instance().Organizations[0];
+                    Assert.Equal(new[] { "Lee", "Rigs", "Ops" }, lab.Members.Select(member => member.Name));
+                    Assert.Equal("Night", ((Group)lab.Members[2]).Members.Single().Name);
+
+                    // A root without basic_info_no joins after one has left.
+                    reply = reply.Replace("'t3'", "'t4'").Replace("]}}]}", ",{'id':'mill','name':'Mill'}]}}]}");
+                    Assert.Equal(NetStatus.CHECK_ORG, Wait.For(handler => Office.Instance().GetData(handler)).Status);
+                    Assert.Equal(new[] { "Lab", "Plant", "Mill" }, Office.Instance().Organizations.Select(root => root.Name));
                 }
                 finally
                 {
+                    Office.Instance().RefreshOrgViewModelEvent -= refreshed;
                     GlobalFunc.IsLoginComplete = false;
                     File.Delete(CachePath);
                 }
