@@ -192,6 +192,13 @@ namespace Messenger.Tests
 
             Assert.Same(chat, ChatList.Instance().Find("91"));
             Assert.Null(ChatList.Instance().Find("77"));
+
+            // A chat already kept under the new number stays, and the old number is let go.
+            OpenRoom("77");
+            ChatList.Instance().FindReplace("77", "91");
+
+            Assert.Same(chat, ChatList.Instance().Find("91"));
+            Assert.Null(ChatList.Instance().Find("77"));
             ChatList.Instance().DicChat.Remove("91");
         }
 
