@@ -257,7 +257,7 @@ namespace Messenger.ViewModels
             {
                 #region PREFIX
                 case Protocol.PREFIX:
-                    if (((Int32)_result.Status) == 0)
+                    if (_result.Status == NetStatus.NO_ERROR)
                     {
                         Logger.Info("Check Update");
                         XVersion.Instance().GetData(new RunWorkerCompletedEventHandler(RunWorkerCompleted));
@@ -497,7 +497,7 @@ namespace Messenger.ViewModels
                 case Protocol.OTPMAILAUTH:
 
                     ConfirmBoxWindow.Show(this._view.MainWindow, (string)Application.Current.FindResource("STR_TITLE_ALARM"), OtpMailAuth.Instance().ResponseMessage, true);
-                    if (((Int32)_result.Status) == 0)
+                    if (_result.Status == NetStatus.NO_ERROR)
                     {
                         _view.MainWindow.SetOtpMailResendMsg();
                     }

@@ -1156,7 +1156,7 @@ namespace Messenger.ViewModels
                             case "sent":
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
-                                    ConfirmBoxWindow.Show((Window)this._view.MainWindow, (string)this._view.FindResource((object)"STR_FAVORITES_ADDBUDDYTITLE"), GlobalFunc.GetStringResource("STR_FAVORITES_ADDBUDDYMESSAGE"), true, false);
+                                    ConfirmBoxWindow.Show(this._view.MainWindow, (string)this._view.FindResource("STR_FAVORITES_ADDBUDDYTITLE"), GlobalFunc.GetStringResource("STR_FAVORITES_ADDBUDDYMESSAGE"), true, false);
                                 }
                                 , DispatcherPriority.Normal);
                                 break;
@@ -1195,10 +1195,10 @@ namespace Messenger.ViewModels
                         {
                             // One of the box's handlers withdraws the pending request by BuddyNo
                             // through CancelBuddy.
-                            ConfirmBoxWindow repeatedeAddConfirmBox = new ConfirmBoxWindow(true, (string)this._view.FindResource((object)"STR_FAVORITES_ADDBUDDYTITLE"), (string)this._view.FindResource((object)"STR_FAVORITES_REPEATEADDMESSAGE"), (RoutedEventHandler)null, (RoutedEventHandler)((click, arg) => {
+                            ConfirmBoxWindow repeatedeAddConfirmBox = new ConfirmBoxWindow(true, (string)this._view.FindResource("STR_FAVORITES_ADDBUDDYTITLE"), (string)this._view.FindResource("STR_FAVORITES_REPEATEADDMESSAGE"), null, (click, arg) => {
                                 this.CancelBuddy(orgFavoritesArgs.BuddyNo);
-                            }), (RoutedEventHandler)null, false);
-                            repeatedeAddConfirmBox.Owner = (Window)this._view.MainWindow;
+                            }, null, false);
+                            repeatedeAddConfirmBox.Owner = this._view.MainWindow;
                             repeatedeAddConfirmBox.Show();
                         }
                         , DispatcherPriority.Normal);
@@ -1207,8 +1207,8 @@ namespace Messenger.ViewModels
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
-                            ConfirmBoxWindow sameGroupMsg = new ConfirmBoxWindow(false, (string)this._view.FindResource((object)"STR_FAVORITES_ADDBUDDYTITLE"), (string)this._view.FindResource((object)"STR_FAVORITES_ADDBUDDYSAMEGROUP"));
-                            sameGroupMsg.Owner = (Window)this._view.MainWindow;
+                            ConfirmBoxWindow sameGroupMsg = new ConfirmBoxWindow(false, (string)this._view.FindResource("STR_FAVORITES_ADDBUDDYTITLE"), (string)this._view.FindResource("STR_FAVORITES_ADDBUDDYSAMEGROUP"));
+                            sameGroupMsg.Owner = this._view.MainWindow;
                             sameGroupMsg.Show();
                         }
                         , DispatcherPriority.Normal);

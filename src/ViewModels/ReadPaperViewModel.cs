@@ -462,7 +462,7 @@ namespace Messenger.ViewModels
 
                 // Sizes are summed before formatting, so files of 1000 and 2500 bytes show as the
                 // size of 3500.
-                var fileAllSize = (long)0;
+                long fileAllSize = 0;
                 var attachedFiles = (IEnumerable<AttachedFile>)obj;
                 foreach (var attachedFile in attachedFiles)
                 {

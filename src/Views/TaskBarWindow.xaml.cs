@@ -286,7 +286,7 @@ namespace Messenger.Views
             // Alt+Tab.
             var wih = new System.Windows.Interop.WindowInteropHelper(this);
             int exStyle = (int)GlobalFunc.GetWindowLong(wih.Handle, -20);
-            exStyle |= (int)0x00000080; //WS_EX_TOOLWINDOW
+            exStyle |= 0x00000080; //WS_EX_TOOLWINDOW
             GlobalFunc.SetWindowLong(wih.Handle, -20, (IntPtr)exStyle);
         }
 
