@@ -82,8 +82,7 @@ namespace Messenger.Commons
         /// </summary>
         public InkCanvasMemento Undo(InkCanvasMemento current)
         {
-            InkCanvasMemento lastMemnto = _Caretaker.getUndoMemento(current);
-            return lastMemnto;
+            return _Caretaker.getUndoMemento(current);
         }
 
         /// <summary>
@@ -91,8 +90,7 @@ namespace Messenger.Commons
         /// </summary>
         public InkCanvasMemento Redo(InkCanvasMemento current)
         {
-            InkCanvasMemento lastMemnto = _Caretaker.getRedoMemento(current);
-            return lastMemnto;
+            return _Caretaker.getRedoMemento(current);
         }
 
         public void SetStateForUndoRedo(InkCanvasMemento memento)

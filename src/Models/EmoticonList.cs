@@ -163,8 +163,7 @@ namespace Messenger.Models
 
             using (StreamReader sr = new StreamReader(streamInfo.Stream))
             {
-                string result = sr.ReadToEnd();
-                return result;
+                return sr.ReadToEnd();
             }
         }
 

@@ -1585,9 +1585,7 @@ namespace Messenger.Models
         public Group FindDefaultGroup()
         {
             Organization allMyList = _organizations.Find(org => org.Type.Equals("ALLMYLIST"));
-            Group defaultGroup = allMyList.Members.FirstOrDefault(member => ((Group)member).Type.Equals("DEFAULT")) as Group;
-
-            return defaultGroup;
+            return allMyList.Members.FirstOrDefault(member => ((Group)member).Type.Equals("DEFAULT")) as Group;
         }
 
         public static Office Instance() { return Singleton<Office>.Instance; }

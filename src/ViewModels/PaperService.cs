@@ -227,8 +227,7 @@ namespace Messenger.ViewModels
                         return null;
                     }
                     // Only the "result" member is deserialized into PaperResult.
-                    PaperResult paperResult = JsonConvert.DeserializeObject<PaperResult>(jsonData["result"].ToString());
-                    return paperResult;
+                    return JsonConvert.DeserializeObject<PaperResult>(jsonData["result"].ToString());
                 }
                 catch (Exception e)
                 {
@@ -630,8 +629,7 @@ namespace Messenger.ViewModels
                 IRestResponse response = HttpUtils.HttpReqest(BaseUrl, request);
                 if (!HttpUtils.IsHttpError(response))
                 {
-                    JObject jo = JObject.Parse(response.Content);
-                    return jo;
+                    return JObject.Parse(response.Content);
                 }
                 else
                 {
@@ -686,8 +684,7 @@ namespace Messenger.ViewModels
                         // Only a non-object result is caught. A missing result makes jsn null, and
                         // the NullReferenceException faults the task.
                         JObject jsn = (JObject)detailInfoJson["result"];
-                        Paper detailPaper = JsonConvert.DeserializeObject<Paper>(jsn.ToString());
-                        return detailPaper;
+                        return JsonConvert.DeserializeObject<Paper>(jsn.ToString());
                     }
                     catch(InvalidCastException)
                     {
@@ -891,8 +888,7 @@ namespace Messenger.ViewModels
                 //수집된 데이터 파싱
                 try
                 {
-                    JObject o = JObject.Parse(webData);
-                    return o;
+                    return JObject.Parse(webData);
                 }
                 catch (Exception e)
                 {
