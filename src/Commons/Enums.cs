@@ -28,13 +28,12 @@ namespace Messenger.Commons
     }
 
     /// <summary>
-    /// The language index stored in Setting.SelectLanguage: 0 Korean, 1 English, 2 Chinese
-    /// (JA is the name the sign-in request code uses for index 2).
+    /// The language index stored in Setting.SelectLanguage: 0 Korean, 1 English, 2 Chinese.
     /// </summary>
     public enum MultiLanguage
     {
         KO = 0,
         EN = 1,
-        JA = 2
+        CN = 2
     }
 }

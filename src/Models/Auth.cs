@@ -160,12 +160,12 @@ namespace Messenger.Models
             var language = Setting.Instance().SelectLanguage;
             string zenvozalanguage = "ko";
 
-            // EN sends "en", JA sends "cn", and any other language sends "ko".
+            // EN sends "en", CN sends "cn", and any other language sends "ko".
             if (language == (int)MultiLanguage.EN)
             {
                 zenvozalanguage = "en";
             }
-            else if (language == (int)MultiLanguage.JA)
+            else if (language == (int)MultiLanguage.CN)
             {
                 zenvozalanguage = "cn";
             }
