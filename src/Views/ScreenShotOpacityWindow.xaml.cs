@@ -84,7 +84,7 @@ namespace Messenger.Views
                 // stored points and this window's Left and Top.
                 this.ReleaseMouseCapture();
                 this.SetRectangleProperty();
-                popCaesar.IsOpen = false;
+                popSize.IsOpen = false;
                 Close();
                 System.Drawing.Rectangle? region = this.GetRegionScaled();
                 if (region.HasValue)
@@ -161,14 +161,14 @@ namespace Messenger.Views
                 // Shows the unscaled region size, truncated to whole units.
                 popText.Text = string.Format("{0} x {1}", (int)rect.Width, (int)rect.Height);
                 popText.Visibility = Visibility.Visible;
-                popCaesar.Placement = System.Windows.Controls.Primitives.PlacementMode.Relative;
+                popSize.Placement = System.Windows.Controls.Primitives.PlacementMode.Relative;
                 if (_end.HasValue)
                 {
-                    popCaesar.HorizontalOffset = _end.Value.X;
-                    popCaesar.VerticalOffset = _end.Value.Y;
+                    popSize.HorizontalOffset = _end.Value.X;
+                    popSize.VerticalOffset = _end.Value.Y;
                 }
 
-                popCaesar.IsOpen = true;
+                popSize.IsOpen = true;
             }
         }
 
