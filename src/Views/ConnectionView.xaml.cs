@@ -4,6 +4,7 @@ using Messenger.Models;
 using Messenger.Networks;
 using Messenger.ViewModels;
 using System;
+using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -49,7 +50,17 @@ namespace Messenger.Views
                 if((bool)AutoLoginCheck.IsChecked)
                 {
                     Logger.Debug("AutoLogin Start");
-                    UserPassword.Password = Encoding.ASCII.GetString(Convert.FromBase64String(Setting.Instance().UserPassword));
+                    // The password is kept protected for this Windows user.
+                    byte[] savedPassword = Convert.FromBase64String(Setting.Instance().UserPassword);
+                    try
+                    {
+                        savedPassword = ProtectedData.Unprotect(savedPassword, null, DataProtectionScope.CurrentUser);
+                    }
+                    catch (CryptographicException)
+                    {
+                        // Saved before it was protected: the bytes are the password itself.
+                    }
+                    UserPassword.Password = Encoding.ASCII.GetString(savedPassword);
                     LoginButtonOnClick(this, null);
                 }
             }
@@ -169,7 +180,7 @@ namespace Messenger.Views
         {
             Setting.Instance().UserID = Setting.Instance().SaveRegistry("USER", "Account", UserIDSaveCheck.IsChecked == true ? UserId.Text : "") as string;
             if (AutoLoginCheck.IsChecked == true)
-                Setting.Instance().UserPassword = Setting.Instance().SaveRegistry("USER", "Password", Convert.ToBase64String(Encoding.ASCII.GetBytes(UserPassword.Password))) as string;
+                Setting.Instance().UserPassword = Setting.Instance().SaveRegistry("USER", "Password", Convert.ToBase64String(ProtectedData.Protect(Encoding.ASCII.GetBytes(UserPassword.Password), null, DataProtectionScope.CurrentUser))) as string;
             Setting.Instance().UserIDSave = (bool)Setting.Instance().SaveRegistry("USER", "UserIDSave", UserIDSaveCheck.IsChecked);
             Setting.Instance().AutoLogin = (bool)Setting.Instance().SaveRegistry("GENERAL", "AUTOLOGIN", AutoLoginCheck.IsChecked);
         }
