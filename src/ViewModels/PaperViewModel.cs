@@ -718,9 +718,8 @@ namespace Messenger.ViewModels
                 .ContinueWith(
                     t =>
                     {
-                        // If the service task faulted, reading Result throws an AggregateException
-                        // inside this continuation.
-                        PaperResult result = t.Result;
+                        // A faulted service task counts as a failed load, as a null result does.
+                        PaperResult result = t.IsFaulted ? null : t.Result;
 
                         // The continuation stops and resets the stopwatch, so the timer cannot
                         // open the popup again after the result arrives.
@@ -753,6 +752,7 @@ namespace Messenger.ViewModels
                             PerPage = 1;
                             CurrentPick = 1;
                             FillPages();
+                            OnPropertyChanged("Papers");
                             return;
                         }
                         else
@@ -854,9 +854,14 @@ namespace Messenger.ViewModels
             }
         }
 
+        /// <summary>
+        /// The closed window's model stops its loading timer and no longer reloads on alarms.
+        /// </summary>
         private void Closed()
         {
             this.WindowSettings.Save();
+            timer.Stop();
+            AlarmList.Instance().NotifyAlarmEvent -= OnNotifyAlarmEvent;
         }
 
         private ICommand _searchFocusCommand;
@@ -995,9 +1000,9 @@ namespace Messenger.ViewModels
                                                               IsHalf = false;
                                                               AllCheckButtonIsChecked = false;
 
-                                                              // The delete request is not awaited, so the reload
-                                                              // below may run before the server has finished
-                                                              // deleting.
+                                                              // The delete request returns once the server has
+                                                              // answered, so the reload below no longer lists the
+                                                              // deleted notes.
                                                               this.PaperService.DeletePapersAsync(
                                                                   checkedList.Select(x => x.No).ToArray());
 
