@@ -278,9 +278,14 @@ namespace Messenger.ViewModels
                         }
                         else
                         {
-                            // This branch points at the bare code name rather than the "_t"
-                            // thumbnail, and starts no download.
-                            item.Uri = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), String.Format(@"Zenvoza/Messenger/{0}/Images/", Auth.Instance().UserSeq) + item.Code);
+                            // The "_t" thumbnail, fetched when it is missing or empty, as in
+                            // ChangeListBoxItem.
+                            item.Uri = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), String.Format(@"Zenvoza/Messenger/{0}/Images/", Auth.Instance().UserSeq) + item.Code + "_t");
+                            FileInfo fileInfo = new FileInfo(item.Uri);
+                            if (!fileInfo.Exists || fileInfo.Length == 0)
+                            {
+                                DownloadItems(type, item.Code, "t");
+                            }
                             item.Size = 70;
                         }
                         item.Type = type;
