@@ -261,6 +261,8 @@ namespace Messenger.Views
                 // on.
                 if (_searchText != null && !_searchText.Equals(""))
                 {
+                    // The whole list comes back, as with the cancel button.
+                    _viewModel.FileBoxInit();
                     SearchInit();
                     e.Handled = true;
                 }
@@ -543,6 +545,7 @@ namespace Messenger.Views
                     }
                     else
                     {
+                        menuItem1.IsEnabled = true;
                         menuItem2.IsEnabled = true;
                         // A file that has expired and was never saved cannot be downloaded or
                         // saved.
