@@ -1334,10 +1334,10 @@ namespace Messenger.Models
                     //waitMessage의 dummy를 값을 유지함 추후 MSGSEQ 변경에서 딕션너리 3번 검색을 방지하기 위해서.
                     waitMessage.Dummy = dummy;
 
-                    // The pending message is added under the server msgSeq before the dummy key is
-                    // removed. Dictionary.Add throws if that msgSeq is already a key, for example
-                    // if a Notify for the same message arrived first.
-                    _chatMessages.Add(msgSeq, waitMessage);
+                    // The pending message is stored under the server msgSeq before the dummy key is
+                    // removed. It takes the place of the same message if a Notify for it arrived
+                    // first.
+                    _chatMessages[msgSeq] = waitMessage;
 
                     //dummy로 값을 제거함
                     _chatMessages.Remove(dummy);
