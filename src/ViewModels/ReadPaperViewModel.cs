@@ -516,7 +516,7 @@ namespace Messenger.ViewModels
                 {
                     // Without files, the compose window opens at once with no attachments and an
                     // empty serial, focused on the receiver field.
-                    if (_paper.FileList == null)
+                    if (_paper.FileList == null || _paper.FileList.Count == 0)
                     {
                         SendingPaper sendingPaperWindow = null;
                         sendingPaperWindow = new SendingPaper(new string[] { }, MakeTossTitle(), MakeReplyMessage(), AttachedFile.EmptyArray, "", SendingPaperFocusElement.Receiver, WindowSettings, _paper.No);
