@@ -459,9 +459,9 @@ namespace Messenger.Models
                         alarm.Header = "";
                     }
 
-                    // Drops the character before the separator and the separator itself. After the
-                    // next step the body starts right after the first separator.
-                    string bodycontent = message.Remove((ch2pos - 1), 2);
+                    // Drops the character before the separator, where there is one, and the separator
+                    // itself. After the next step the body starts right after the first separator.
+                    string bodycontent = ch2pos > 0 ? message.Remove((ch2pos - 1), 2) : message.Remove(0, 1);
 
                     if (ch2pos > 1)
                     {
