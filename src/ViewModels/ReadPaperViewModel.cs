@@ -523,7 +523,7 @@ namespace Messenger.ViewModels
                         if (sendingPaperWindow != null)
                             sendingPaperWindow.Show();
                     }
-                    else if (_paper.FileList != null && _paper.FileList.Count > 0)
+                    else
                     {
                         // With files, a serial for forwarding is requested for the paper's McNo
                         // first. The compose window is built from its attachments in the
